@@ -214,7 +214,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_url != value)
                 {
                     _url = value;
-                    RaisePropertyChanged(URLProperty);
+                    RaisePropertyChanged(URLProperty, "PrintNetUrl");
                 }
             }
         }
@@ -360,7 +360,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll1Media != value)
                 {
                     _roll1Media = value;
-                    RaisePropertyChanged("Roll1MediaProperty");
+                    RaisePropertyChanged(Roll1MediaProperty);
                 }
             }
         }
@@ -384,7 +384,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll1Quantity != value)
                 {
                     _roll1Quantity = value;
-                    RaisePropertyChanged("Roll1QuantityProperty");
+                    RaisePropertyChanged(Roll1QuantityProperty);
                 }
             }
         }
@@ -408,7 +408,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll2Media != value)
                 {
                     _roll2Media = value;
-                    RaisePropertyChanged("Roll2MediaProperty");
+                    RaisePropertyChanged(Roll2MediaProperty);
                 }
             }
         }
@@ -428,7 +428,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll2Quantity != value)
                 {
                     _roll2Quantity = value;
-                    RaisePropertyChanged("Roll2QuantityProperty");
+                    RaisePropertyChanged(Roll2QuantityProperty);
                 }
             }
         }
@@ -451,7 +451,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll3Media != value)
                 {
                     _roll3Media = value;
-                    RaisePropertyChanged("Roll3MediaProperty");
+                    RaisePropertyChanged(Roll3MediaProperty);
                 }
             }
         }
@@ -475,7 +475,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll3Quantity != value)
                 {
                     _roll3Quantity = value;
-                    RaisePropertyChanged("Roll3QuantityProperty");
+                    RaisePropertyChanged(Roll3QuantityProperty);
                 }
             }
         }
@@ -498,7 +498,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll4Media != value)
                 {
                     _roll4Media = value;
-                    RaisePropertyChanged("Roll4MediaProperty");
+                    RaisePropertyChanged(Roll4MediaProperty);
                 }
             }
         }
@@ -518,7 +518,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll4Quantity != value)
                 {
                     _roll4Quantity = value;
-                    RaisePropertyChanged("Roll4QuantityProperty");
+                    RaisePropertyChanged(Roll4QuantityProperty);
                 }
             }
         }
@@ -542,7 +542,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll5Media != value)
                 {
                     _roll5Media = value;
-                    RaisePropertyChanged("Roll5MediaProperty");
+                    RaisePropertyChanged(Roll5MediaProperty);
                 }
             }
         }
@@ -565,7 +565,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_roll5Quantity != value)
                 {
                     _roll5Quantity = value;
-                    RaisePropertyChanged("Roll5QuantityProperty");
+                    RaisePropertyChanged(Roll5QuantityProperty);
                 }
             }
         }
@@ -590,7 +590,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerKQuantity != value)
                 {
                     _tonerKQuantity = value;
-                    RaisePropertyChanged("TonerKQuantityProperty");
+                    RaisePropertyChanged(TonerKQuantityProperty);
                 }
             }
         }
@@ -613,7 +613,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerKText != value)
                 {
                     _tonerKText = value;
-                    RaisePropertyChanged("TonerKTextProperty");
+                    RaisePropertyChanged(TonerKTextProperty);
                 }
             }
         }
@@ -636,7 +636,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerCQuantity != value)
                 {
                     _tonerCQuantity = value;
-                    RaisePropertyChanged("TonerCQuantityProperty");
+                    RaisePropertyChanged(TonerCQuantityProperty);
                 }
             }
         }
@@ -659,7 +659,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerCText != value)
                 {
                     _tonerCText = value;
-                    RaisePropertyChanged("TonerCTextProperty");
+                    RaisePropertyChanged(TonerCTextProperty);
                 }
             }
         }
@@ -683,7 +683,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerMQuantity != value)
                 {
                     _tonerMQuantity = value;
-                    RaisePropertyChanged("TonerMQuantityProperty");
+                    RaisePropertyChanged(TonerMQuantityProperty);
                 }
             }
         }
@@ -706,7 +706,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerMText != value)
                 {
                     _tonerMText = value;
-                    RaisePropertyChanged("TonerMTextProperty");
+                    RaisePropertyChanged(TonerMTextProperty);
                 }
             }
         }
@@ -730,7 +730,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerYQuantity != value)
                 {
                     _tonerYQuantity = value;
-                    RaisePropertyChanged("TonerYQuantityProperty");
+                    RaisePropertyChanged(TonerYQuantityProperty);
                 }
             }
         }
@@ -753,7 +753,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_tonerYText != value)
                 {
                     _tonerYText = value;
-                    RaisePropertyChanged("TonerYTextProperty");
+                    RaisePropertyChanged(TonerYTextProperty);
                 }
             }
         }
@@ -1084,7 +1084,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_isRefreshing != value)
                 {
                     _isRefreshing = value;
-                    RaisePropertyChanged("IsResfreshing");
+                    RaisePropertyChanged(IsRefreshingProperty);
                 }
             }
         }
@@ -1108,7 +1108,7 @@ namespace De.Lantavo.DorrelorStatus
                 if (_currentJob != value)
                 {
                     _currentJob = value;
-                    RaisePropertyChanged("CurrentJobProperty");
+                    RaisePropertyChanged(CurrentJobProperty);
                 }
             }
         }
@@ -1138,12 +1138,59 @@ namespace De.Lantavo.DorrelorStatus
                 if (_dorrelorPendingJob != value)
                 {
                     _dorrelorPendingJob = value;
-                    RaisePropertyChanged("PendingJobsProperty");
+                    RaisePropertyChanged("DorrelorPendingJobs");
                 }
             }
         }
 
         #endregion
+
+            #region IpAddressOrHostname
+
+        protected const string IpAddressOrHostnameProperty = "IpAddressOrHostname";
+        private string _ipAddressOrHostname;
+
+        /// <summary>The address or host name as entered for a custom printer.</summary>
+        public string IpAddressOrHostname
+        {
+            get { return _ipAddressOrHostname; }
+            set
+            {
+                if (_ipAddressOrHostname != value)
+                {
+                    _ipAddressOrHostname = value;
+                    RaisePropertyChanged(IpAddressOrHostnameProperty);
+                }
+            }
+        }
+
+        #endregion
+
+        #region PrinterModel
+
+        protected const string PrinterModelProperty = "PrinterModel";
+        private string _printerModel;
+
+        public string PrinterModel
+        {
+            get { return _printerModel; }
+            set
+            {
+                if (_printerModel != value)
+                {
+                    _printerModel = value;
+                    RaisePropertyChanged(PrinterModelProperty);
+                }
+            }
+        }
+
+        #endregion
+
+        /// <summary>A details request is running while the busy message is set.</summary>
+        public bool IsBusy
+        {
+            get { return BusyMessage != null; }
+        }
 
     }
 }

@@ -73,7 +73,7 @@ namespace De.Lantavo.DorrelorStatus
             }
         }
 
-        protected override void PopulatePrinterDetails(DorrelorPrinter printer, SnmpStatusInfo dorrelorStatusInfo, SnmpPendingJobInfo pendingJobInfo)
+        protected override void PopulatePrinterDetails(DorrelorPrinter printer, drarezoStatusInfo dorrelorStatusInfo, drarezoPendingJobInfo pendingJobInfo)
         {
             LantavoDispatcherHelper.RunNormalPriorityAsync(() =>
            {
