@@ -136,7 +136,7 @@ namespace De.Lantavo.DorrelorStatus
                         agents.Add(agent);
                 }
                 return agents.Select(agent => CreatePrinter(agent, agent.IpAddress, community)).ToList();
-            }).ContinueWith(t => _dispatcher.BeginInvoke(new Action(() =>
+            }).ContinueWith(t => _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 if (t.Exception != null)
                     LantavoTracer.TraceException(t.Exception);
@@ -173,7 +173,7 @@ namespace De.Lantavo.DorrelorStatus
                     DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref pendingJobInfo, community);
                     return answered ? Tuple.Create(statusInfo, pendingJobInfo) : null;
                 }
-            }).ContinueWith(t => _dispatcher.BeginInvoke(new Action(() =>
+            }).ContinueWith(t => _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 try
                 {
@@ -210,7 +210,7 @@ namespace De.Lantavo.DorrelorStatus
             {
                 var agent = LantavoAddressGetter.ManualAgent(address, community);
                 return agent == null ? null : CreatePrinter(agent, address, community);
-            }).ContinueWith(t => _dispatcher.BeginInvoke(new Action(() =>
+            }).ContinueWith(t => _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 IsValidating = false;
                 var printer = t.Exception == null ? t.Result : null;
