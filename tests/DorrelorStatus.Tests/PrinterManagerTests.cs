@@ -57,6 +57,25 @@ namespace DorrelorStatus.Tests
         }
 
         [Fact]
+        public void TheRefreshTimerRereadsThePrintersThatAreNotBusy()
+        {
+            var settings = WithCustomPrinter(Custom);
+            settings.RefreshInterval = 1;
+            var manager = NewManager(settings);
+            var idle = manager.DorrelorPrinters.Single(p => p.IPAddress == Found);
+            var busy = manager.DorrelorPrinters.Single(p => p.IPAddress == Custom);
+            busy.BusyMessage = "Busy";
+            var busyRefreshed = false;
+            busy.PropertyChanged += (s, e) => busyRefreshed |= e.PropertyName == "IsRefreshing";
+
+            Pump(() => idle.LastUpdated != null && !idle.IsRefreshing, 75);
+
+            Assert.Equal("Ready ", idle.StatusMessage);
+            Assert.False(busyRefreshed);
+            Assert.Null(busy.LastUpdated);
+        }
+
+        [Fact]
         public void TheHighestSetErrorBitDecidesTheMessage()
         {
             var manager = NewManager(WithCustomPrinter(Jammed));

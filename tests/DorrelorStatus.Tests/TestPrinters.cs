@@ -61,9 +61,9 @@ namespace DorrelorStatus.Tests
         }
 
         /// <summary>Runs the dispatcher's queued work until the condition holds.</summary>
-        public static void Pump(Func<bool> done)
+        public static void Pump(Func<bool> done, int seconds = 20)
         {
-            var until = DateTime.UtcNow.AddSeconds(20);
+            var until = DateTime.UtcNow.AddSeconds(seconds);
             while (!done() && DateTime.UtcNow < until)
             {
                 var frame = new DispatcherFrame();
