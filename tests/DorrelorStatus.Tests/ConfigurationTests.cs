@@ -18,6 +18,24 @@ namespace DorrelorStatus.Tests
         }
 
         [Fact]
+        public void TheLocatorJoinsBothViewModelsToOneManager()
+        {
+            Isolate();
+            var locator = new DorrelorStatusViewModelLocator();
+            var main = locator.MainViewModel;
+            var configuration = locator.ConfigurationViewModel;
+            Pump(() => !main.PrinterManager.IsDiscovering);
+
+            main.ConfigurationCommand.Execute(null);
+            Assert.True(configuration.IsInConfiguration);
+            configuration.ValidateDorrelorPrinter(new DorrelorPrinter { IpAddressOrHostname = Found });
+            Assert.True(main.IsValidating);
+            Pump(() => !main.IsValidating);
+            DorrelorStatusViewModelLocator.ClearMainViewModel();
+            DorrelorStatusViewModelLocator.ClearConfigurationViewModel();
+        }
+
+        [Fact]
         public void ValidatingACustomAddressReplacesItsRowWithThePrinter()
         {
             var manager = NewManager(WithCustomPrinter(Custom));

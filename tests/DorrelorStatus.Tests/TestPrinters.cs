@@ -43,14 +43,20 @@ namespace DorrelorStatus.Tests
         /// <summary>A manager over its own settings file (written first when given), after its discovery.</summary>
         public static DorrelorPrinterManager NewManager(DorrelorStatusSetting settings = null)
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "dorrelor-tests", Guid.NewGuid().ToString("N")));
-            Messenger.Reset();
-            LantavoDispatcherHelper.Dispatcher = Dispatcher.CurrentDispatcher;
+            Isolate();
             if (settings != null)
                 LantavoXmlManager.SerializeInto(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DORRELOR Status", "DorrelorStatusSetting.xml"), settings);
             var manager = new DorrelorPrinterManager();
             Pump(() => !manager.IsDiscovering);
             return manager;
+        }
+
+        /// <summary>A fresh settings folder and messenger, and the dispatcher of this test's thread.</summary>
+        public static void Isolate()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "dorrelor-tests", Guid.NewGuid().ToString("N")));
+            Messenger.Reset();
+            LantavoDispatcherHelper.Dispatcher = Dispatcher.CurrentDispatcher;
         }
 
         public static DorrelorStatusSetting WithCustomPrinter(string address)
