@@ -117,6 +117,8 @@ namespace De.Lantavo.DorrelorStatus
             IsDiscovering = true;
             var settings = CurrentSettings;
             var community = SnmpCommunity;
+            // Printers already listed are not built (nor their versions read) again.
+            var listed = new HashSet<string>(DorrelorPrinters.Select(p => p.IPAddress));
             Task.Run(() =>
             {
                 var agents = new List<LantavoDorrelorAgent>();
@@ -135,7 +137,7 @@ namespace De.Lantavo.DorrelorStatus
                     if (agent != null && agents.All(a => a.IpAddress != agent.IpAddress))
                         agents.Add(agent);
                 }
-                return agents.Select(agent => CreatePrinter(agent, agent.IpAddress, community)).ToList();
+                return agents.Where(agent => !listed.Contains(agent.IpAddress)).Select(agent => CreatePrinter(agent, agent.IpAddress, community)).ToList();
             }).ContinueWith(t => _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
             {
                 if (t.Exception != null)
