@@ -11,6 +11,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Threading;
+using De.Lantavo.BroadcastSearch;
 using De.Lantavo.Common;
 using De.Lantavo.DorrelorStatus;
 using GalaSoft.MvvmLight.Messaging;
@@ -37,7 +38,11 @@ namespace DorrelorStatus.Tests
             var folder = Path.GetDirectoryName(new Uri(typeof(TestPrinters).Assembly.CodeBase).LocalPath);
             foreach (var args in new[] { new[] { Found, "printer.txt" }, new[] { Custom, "printer.txt" }, new[] { Jammed, "jammed.txt" } }.Select(a => new[] { a[0], port.ToString(), Path.Combine(folder, a[1]) }))
                 new Thread(() => PrinterStandIn.Program.Main(args)) { IsBackground = true }.Start();
-            Thread.Sleep(500);
+            // Each stand-in is ready once it answers.
+            var until = DateTime.UtcNow.AddSeconds(20);
+            foreach (var address in new[] { Found, Custom, Jammed })
+                while (LantavoAddressGetter.ManualAgent(address, "public") == null && DateTime.UtcNow < until)
+                    Thread.Sleep(50);
         }
 
         /// <summary>A manager over its own settings file (written first when given), after its discovery.</summary>
