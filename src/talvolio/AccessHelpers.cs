@@ -41,8 +41,8 @@ namespace talvolio
 
     protected virtual void Dispose(bool disposing)
     {
-      this.drarezoPipe.Dispose ();
-      this.drarezoPipeEvent.Dispose ();
+      this.drarezoPipe?.Dispose ();
+      this.drarezoPipeEvent?.Dispose ();
     }
 
     public static bool Exists()
@@ -86,8 +86,11 @@ namespace talvolio
           out createdNew,
           ewhs);
       } catch (Exception ex) {
-        // Failures are only written to debug output, and construction still completes.
+        // Failures are written to debug output; what was made is released and the caller learns
+        // that no server runs.
         System.Diagnostics.Debug.WriteLine ("InstanceAccess: Creation on server side failed: " + ex.ToString ());
+        this.Dispose ();
+        throw;
       }
     }
   }

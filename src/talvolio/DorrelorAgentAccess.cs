@@ -122,7 +122,7 @@ namespace talvolio
                 foreach (DorrelorAgentAccess kia in _list)
                 {
                     // An IP match wins; otherwise the unique ids are compared element by element
-                    // with SequenceEqual.
+                    // with SequenceEqual, when both agents have one.
                     if (agent.IpAddress != null && kia.ka.IpAddress == agent.IpAddress)
                     {
                         return kia;
@@ -130,7 +130,7 @@ namespace talvolio
 
                     var vka = agent.GetUniqueId();
                     var x = vka;
-                    if (vka != null && kia.ka.GetUniqueId().SequenceEqual(x))
+                    if (vka != null && kia.ka.GetUniqueId() != null && kia.ka.GetUniqueId().SequenceEqual(x))
                     {
                         return kia;
                     }

@@ -103,7 +103,8 @@ namespace talvolio
             IPAddress agentAddress = IPAddress.Parse(agent.IpAddress);
             // An IPv6 agent needs a socket bound to the IPv6 wildcard address with port 0, so the
             // system picks the port; for other agents the manager's default socket is used.
-            SnmpSocket mFrom = (agentAddress.AddressFamily == AddressFamily.InterNetworkV6) ? new SnmpSocket(manager, new System.Net.IPEndPoint(IPAddress.IPv6Any, 0)) : new SnmpSocket(manager);
+            // The socket is closed when the read ends, whether it succeeds or throws.
+            using SnmpSocket mFrom = (agentAddress.AddressFamily == AddressFamily.InterNetworkV6) ? new SnmpSocket(manager, new System.Net.IPEndPoint(IPAddress.IPv6Any, 0)) : new SnmpSocket(manager);
             // 161 is the standard SNMP agent port, and the Get request below uses it too.
             Dart.Snmp.IPEndPoint mPeer = new Dart.Snmp.IPEndPoint(agent.IpAddress, agentAddress.AddressFamily, 161);
             VariableList l = new VariableList();

@@ -27,6 +27,9 @@ namespace talvolio
                         UInt32 cbBuf,
                         ref UInt32 pcbNeeded,
                         ref UInt32 pcReturned);
+
+            [DllImport("winspool.drv", SetLastError = true)]
+            public static extern int ClosePrinter(IntPtr hPrinter);
         }
         public static FORM_INFO_1[] GetUserForms()
         {
@@ -42,7 +45,8 @@ namespace talvolio
             NativeMethods.EnumForms(printerHandle, 1, IntPtr.Zero, 0, ref dwNeeded, ref dwReturned);
 
             IntPtr thatHandle;
-            thatHandle = Marshal.AllocHGlobal((int)dwNeeded);
+            IntPtr buffer = Marshal.AllocHGlobal((int)dwNeeded);
+            thatHandle = buffer;
             NativeMethods.EnumForms(printerHandle, 1, thatHandle, dwNeeded, ref dwNeeded, ref dwReturned);
             FORM_INFO_1[] formInfo1 = new FORM_INFO_1[dwReturned];
             int i = 0;
@@ -65,6 +69,9 @@ namespace talvolio
             {
                 Array.Resize<FORM_INFO_1>(ref formInfo1, i);
             }
+            // The records are copied out (names included), so the buffer and the server handle go.
+            Marshal.FreeHGlobal(buffer);
+            NativeMethods.ClosePrinter(printerHandle);
             return formInfo1;
         }
     }

@@ -691,16 +691,16 @@ namespace talvolio
             string deviceId = null;
             ReadStringFromSNMPoffset((Enum)Mib.NodeName.hrDeviceDescr, x, firstoffstring, ref deviceId);
             // hrDeviceDescr is parsed as a key:value; list. "MFG:ABC;MDL:500;" gives ModelName
-            // "ABC 500". If a tag or its closing ';' is missing, IndexOf returns -1, so start
-            // becomes 3 or Substring throws.
-            if (deviceId != null)
+            // "ABC 500"; a value without its closing ';' runs to the end. A description without
+            // both tags leaves ModelName as it was.
+            if (deviceId != null && deviceId.Contains("MFG:") && deviceId.Contains("MDL:"))
             {
                 int start = 4 + deviceId.IndexOf("MFG:");
                 int end = deviceId.IndexOf(';', start);
-                String mfg = deviceId.Substring(start, end - start);
+                String mfg = end < 0 ? deviceId.Substring(start) : deviceId.Substring(start, end - start);
                 start = 4 + deviceId.IndexOf("MDL:");
                 end = deviceId.IndexOf(';', start);
-                String mdl = deviceId.Substring(start, end - start);
+                String mdl = end < 0 ? deviceId.Substring(start) : deviceId.Substring(start, end - start);
                 ks.ModelName = mfg + " " + mdl;
             }
             ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtGeneralPrinterName, x, firstoffstring, ref ks.PrinterName);
@@ -821,7 +821,8 @@ namespace talvolio
             bool gotMib = false;
             try
             {
-                SnmpSocket ss = new SnmpSocket(_snmpManager);
+                // The socket is closed when this block ends, whether the walk succeeds or throws.
+                using SnmpSocket ss = new SnmpSocket(_snmpManager);
                 IPAddress i = IPAddress.Parse(k.ka.IpAddress);
                 Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
                 // The initial walk; rootOid selects which subtree the reader type T wants.
@@ -869,7 +870,7 @@ namespace talvolio
 
                     try
                     {
-                        SnmpSocket ss = new SnmpSocket(_snmpManager);
+                        using SnmpSocket ss = new SnmpSocket(_snmpManager);
                         IPAddress i = IPAddress.Parse(k.ka.IpAddress);
                         Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
                         VariableList vl = ss.Walk(m.Kxi.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);

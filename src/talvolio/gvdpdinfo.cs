@@ -76,10 +76,12 @@ namespace talvolio
             DirectoryInfo dirInfo = new DirectoryInfo(Path.GetTempPath());
             foreach (FileInfo fileInfo in dirInfo.EnumerateFiles(ExportName<xType>.partial()+"*"))
             {
-                FileStream stream = System.IO.File.Open(Path.GetTempPath()+ "\\" + fileInfo.Name, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-                BinaryFormatter bf = new BinaryFormatter();
-                var v = (xType)bf.Deserialize(stream);
-                stream.Close();
+                xType v;
+                using (FileStream stream = System.IO.File.Open(Path.GetTempPath()+ "\\" + fileInfo.Name, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                {
+                    BinaryFormatter bf = new BinaryFormatter();
+                    v = (xType)bf.Deserialize(stream);
+                }
                 byte[] id = De.Lantavo.BroadcastSearch.LantavoDorrelorAgent.GetIdFromIdString(fileInfo.Name.Replace(ExportName<xType>.partial(), ""));
                 Byte[] unique = ka.GetUniqueId();
                 if ( unique != null)
@@ -113,12 +115,15 @@ namespace talvolio
         {
             if (ka.GetUniqueId() == null)
             {
-                ka = De.Lantavo.BroadcastSearch.LantavoAddressGetter.FindAgent(ka.IpAddress, ka.SnmpCommunity);
-                if (ka == null)
+                var found = De.Lantavo.BroadcastSearch.LantavoAddressGetter.FindAgent(ka.IpAddress, ka.SnmpCommunity);
+                if (found == null)
                 {
                     xType kxi = null;
                     PreviousAccess<xType>.Find(ref ka, ref kxi); 
+                    // Cached data from an earlier access may name the agent; without it the agent stays unknown.
+                    if (ka.GetUniqueId() != null) found = ka;
                 }
+                ka = found;
 
             }
             if (ka == null)
@@ -151,6 +156,7 @@ namespace talvolio
 
         public MakeAvailable(De.Lantavo.BroadcastSearch.LantavoDorrelorAgent ka) : base(ka)
         {
+            FileStream mfl = null;
             try
             {
 
@@ -176,11 +182,12 @@ namespace talvolio
                 if (createdNew)
                 {
                     MemoryMappedFileSecurity mmfSecurity = new MemoryMappedFileSecurity();
-                    AccessRule<MemoryMappedFileRights> rule = new AccessRule<MemoryMappedFileRights>(everyone, MemoryMappedFileRights.FullControl, AccessControlType.Allow);
+                    // Others may only read the published data; only this writer changes it.
+                    AccessRule<MemoryMappedFileRights> rule = new AccessRule<MemoryMappedFileRights>(everyone, MemoryMappedFileRights.Read, AccessControlType.Allow);
                     mmfSecurity.AddAccessRule(rule);
 
                     Kxi = new T();
-                    var mfl = System.IO.File.Open(Path.GetTempPath() + "\\" + _exportName, FileMode.OpenOrCreate);
+                    mfl = System.IO.File.Open(Path.GetTempPath() + "\\" + _exportName, FileMode.OpenOrCreate);
                     _drarezoInfo = MemoryMappedFile.CreateFromFile( (FileStream)mfl, @"Global\" + _exportName, 1048576, MemoryMappedFileAccess.ReadWrite, mmfSecurity, HandleInheritability.None, false);
                     if (_drarezoInfo == null) Dispose();
 
@@ -188,6 +195,7 @@ namespace talvolio
             }
             catch (Exception)
             {
+                if (_drarezoInfo == null && mfl != null) mfl.Dispose();
                 Dispose();
             }
             Time = 0;
@@ -292,8 +300,10 @@ namespace talvolio
 
                     if (goodMutex)
                     {
-                        _drarezoInfo = MemoryMappedFile.OpenExisting(@"Global\" + _exportName);
+                        _drarezoInfo = MemoryMappedFile.OpenExisting(@"Global\" + _exportName, MemoryMappedFileRights.Read);
                     }
+                    // Without the mutex there is nothing to read; BringIn asks the printer instead.
+                    _goodSemaphore = goodMutex;
                 }
             }
         }
@@ -312,19 +322,27 @@ namespace talvolio
         {
             if (_goodSemaphore)
             {
+            bool reading = false;
             try
             {
                 if (_drarezoSemaphoreInfo.Release() == 15) InfoMutex.WaitOne();
                 _drarezoSemaphoreInfo.WaitOne();
                 _drarezoSemaphoreInfo.WaitOne();
-                MemoryMappedViewStream mmStream = _drarezoInfo.CreateViewStream();
-                IFormatter bf = new BinaryFormatter();
-                kxi = (T)bf.Deserialize(mmStream);
-                mmStream.Close();
+                reading = true;
+                using (MemoryMappedViewStream mmStream = _drarezoInfo.CreateViewStream(0, 0, MemoryMappedFileAccess.Read))
+                {
+                    IFormatter bf = new BinaryFormatter();
+                    kxi = (T)bf.Deserialize(mmStream);
+                }
+                reading = false;
                 if (_drarezoSemaphoreInfo.Release() == 14) InfoMutex.ReleaseMutex();
                 return;
             }
-            catch (Exception) { }
+            catch (Exception)
+            {
+                // A read that fails leaves as a finished one does, so the writer and later readers go on.
+                if (reading && _drarezoSemaphoreInfo.Release() == 14) InfoMutex.ReleaseMutex();
+            }
             
             }
             if (DrarezoPrinterInfo.doSNMPWork(_agent, ref kxi))
@@ -614,8 +632,11 @@ namespace talvolio
                 ss = new Dart.Snmp.SnmpSocket(km);
             }
             Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(ka.IpAddress, r.AddressFamily, 161);
-            var x = ss.Walk(rootOid, (Dart.Snmp.SnmpVersion)1, snmpCommunity, null, ep, 3, 100);
-            return x;
+            using (ss)
+            {
+                var x = ss.Walk(rootOid, (Dart.Snmp.SnmpVersion)1, snmpCommunity, null, ep, 3, 100);
+                return x;
+            }
         }
         public virtual void Default()
         {

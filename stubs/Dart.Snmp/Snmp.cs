@@ -314,10 +314,11 @@ namespace Dart.Snmp
         public ResponseMessage() : base(Response) { }
     }
 
-    public class SnmpSocket
+    /// <summary>A UDP socket bound from construction until Dispose.</summary>
+    public class SnmpSocket : IDisposable
     {
         private readonly Manager _manager;
-        private readonly System.Net.IPEndPoint _local;
+        private readonly UdpClient _udp;
         private static readonly Random _ids = new Random();
 
         public SnmpSocket(Manager manager) : this(manager, new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0)) { }
@@ -325,7 +326,13 @@ namespace Dart.Snmp
         public SnmpSocket(Manager manager, System.Net.IPEndPoint local)
         {
             _manager = manager;
-            _local = local;
+            _udp = new UdpClient(local.AddressFamily);
+            _udp.Client.Bind(local);
+        }
+
+        public void Dispose()
+        {
+            _udp.Close();
         }
 
         /// <summary>
@@ -366,30 +373,26 @@ namespace Dart.Snmp
         private ResponseMessage Send(Message request, string address, int port, int retries, int timeout)
         {
             var target = new System.Net.IPEndPoint(System.Net.IPAddress.Parse(address), AgentPort(port));
-            using (var udp = new UdpClient(_local.AddressFamily))
+            _udp.Client.ReceiveTimeout = Math.Max(1, timeout);
+            for (var attempt = 0; attempt <= retries; attempt++)
             {
-                udp.Client.Bind(_local);
-                udp.Client.ReceiveTimeout = Math.Max(1, timeout);
-                for (var attempt = 0; attempt <= retries; attempt++)
+                lock (_ids) request.RequestId = _ids.Next(1, int.MaxValue);
+                var data = request.Encode();
+                _udp.Send(data, data.Length, target);
+                var until = DateTime.UtcNow.AddMilliseconds(timeout);
+                try
                 {
-                    lock (_ids) request.RequestId = _ids.Next(1, int.MaxValue);
-                    var data = request.Encode();
-                    udp.Send(data, data.Length, target);
-                    var until = DateTime.UtcNow.AddMilliseconds(timeout);
-                    try
+                    while (DateTime.UtcNow < until)
                     {
-                        while (DateTime.UtcNow < until)
-                        {
-                            var from = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
-                            var answer = Message.Decode(udp.Receive(ref from), _manager.Mib) as ResponseMessage;
-                            if (answer != null && answer.RequestId == request.RequestId)
-                                return answer;
-                        }
+                        var from = new System.Net.IPEndPoint(System.Net.IPAddress.Any, 0);
+                        var answer = Message.Decode(_udp.Receive(ref from), _manager.Mib) as ResponseMessage;
+                        if (answer != null && answer.RequestId == request.RequestId)
+                            return answer;
                     }
-                    catch (SocketException)
-                    {
-                        // timed out (or refused): try again
-                    }
+                }
+                catch (SocketException)
+                {
+                    // timed out (or refused): try again
                 }
             }
             throw new TimeoutException("No SNMP answer from " + address + ":" + port);

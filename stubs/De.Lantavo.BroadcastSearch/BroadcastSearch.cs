@@ -141,11 +141,13 @@ namespace De.Lantavo.BroadcastSearch
                     hostName = HostNameOf(address);
                 else
                     address = Dns.GetHostAddresses(addressOrHostName).OrderBy(a => a.AddressFamily != AddressFamily.InterNetwork).First();
-                var socket = address.AddressFamily == AddressFamily.InterNetworkV6
+                using (var socket = address.AddressFamily == AddressFamily.InterNetworkV6
                     ? new SnmpSocket(new Manager(null), new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 0))
-                    : new SnmpSocket(new Manager(null));
-                var answer = socket.GetResponse(Request(community), address.ToString(), 161);
-                return LantavoDorrelorAgent.FromAnswer(address.ToString(), hostName, community, answer.Variables);
+                    : new SnmpSocket(new Manager(null)))
+                {
+                    var answer = socket.GetResponse(Request(community), address.ToString(), 161);
+                    return LantavoDorrelorAgent.FromAnswer(address.ToString(), hostName, community, answer.Variables);
+                }
             }
             catch (Exception)
             {
