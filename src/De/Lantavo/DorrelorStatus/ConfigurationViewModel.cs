@@ -388,9 +388,10 @@ namespace De.Lantavo.DorrelorStatus
                     // printer's entered address, its agent IP address or its agent host name. For
                     // example, a row "plotter1" matches a printer whose agent host name is
                     // "PLOTTER1".
-                    var alreadyStored = CustomPrinters.FirstOrDefault(x =>  x.IpAddressOrHostname.ToUpperInvariant() == e.Printer.IpAddressOrHostname.ToUpperInvariant() 
-                                                                            || x.IpAddressOrHostname.ToUpperInvariant() == e.Printer.DorrelorAgent.IpAddress.ToUpperInvariant()
-                                                                            || x.IpAddressOrHostname.ToUpperInvariant() == e.Printer.DorrelorAgent.HostName.ToUpperInvariant());
+                    // A blank row matches nothing.
+                    var alreadyStored = CustomPrinters.FirstOrDefault(x =>  x.IpAddressOrHostname?.ToUpperInvariant() == e.Printer.IpAddressOrHostname.ToUpperInvariant() 
+                                                                            || x.IpAddressOrHostname?.ToUpperInvariant() == e.Printer.DorrelorAgent.IpAddress.ToUpperInvariant()
+                                                                            || x.IpAddressOrHostname?.ToUpperInvariant() == e.Printer.DorrelorAgent.HostName.ToUpperInvariant());
 
                     if (alreadyStored != null)
                     {
@@ -403,7 +404,7 @@ namespace De.Lantavo.DorrelorStatus
             }
             catch (Exception ex)
             {
-                // Any exception during matching, such as one raised by a null address or agent, is
+                // Any exception during matching, such as one raised by a printer without an agent, is
                 // only traced.
                 LantavoTracer.TraceException(ex);
             }
@@ -450,12 +451,13 @@ namespace De.Lantavo.DorrelorStatus
         #region Destructor
 
         /// <summary>
-        /// Detaches the validation handler and the message registration from the shared manager and
-        /// messenger.
+        /// Detaches the validation and property handlers and the message registration from the
+        /// shared manager and messenger.
         /// </summary>
         public void Cleanup()
         {
             _printerManager.ValidationFinished -= PrinterManager_ValidationFinished;
+            _printerManager.PropertyChanged -= PrinterManager_PropertyChanged;
             Messenger.Default.Unregister<ConfigurationMessageObject>(this, new Action<ConfigurationMessageObject>(ReceiveConfigurationMessage));
         }
 

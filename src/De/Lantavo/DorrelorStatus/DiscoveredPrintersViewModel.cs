@@ -365,14 +365,21 @@ namespace De.Lantavo.DorrelorStatus
                 }
 
 
-                // Unlike the version read, these two reads sit outside the try. An exception here
-                // ends DoWork, and the worker delivers it to the completion handler as its error.
-                DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref dorrelorStatusInfo, Settings.Default.SNMPCommunity);
-                DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref pendingJobInfo, Settings.Default.SNMPCommunity);
+                // Like the version read, a failure here is swallowed, so the completion handler
+                // still gets the printer and clears its busy state.
+                try
+                {
+                    DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref dorrelorStatusInfo, Settings.Default.SNMPCommunity);
+                    DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref pendingJobInfo, Settings.Default.SNMPCommunity);
 
-                // Runs on the worker thread while the lock is still held, so property-change
-                // notifications for this printer are raised from that thread.
-                PopulatePrinterDetails(printer, dorrelorStatusInfo, pendingJobInfo);
+                    // Runs on the worker thread while the lock is still held, so property-change
+                    // notifications for this printer are raised from that thread.
+                    PopulatePrinterDetails(printer, dorrelorStatusInfo, pendingJobInfo);
+                }
+                catch
+                {
+                    // ignored
+                }
             }
         }
 
@@ -383,8 +390,7 @@ namespace De.Lantavo.DorrelorStatus
         /// <param name="e">The <see cref="RunWorkerCompletedEventArgs" /> instance containing the event data.</param>
         private void _detailsBgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Reading e.Result throws when DoWork ended with an exception. The empty catch then
-            // leaves BusyMessage and IsRefreshing as they were.
+            // DoWork swallows a failed read, so e.Result always holds the printer.
             try
             {
                 var printer = (DorrelorPrinter) e.Result;
@@ -872,13 +878,13 @@ namespace De.Lantavo.DorrelorStatus
         /// </summary>
         private void RefreshPrinters()
         {
+            // The list is rebuilt on every run, so custom printers are not listed twice.
+            _dorrelorAgents.Clear();
             // if discovery is enabled, search the subnet for all agents
             if (Settings.Default.DiscoveryEnabled)
             {
-                // The list is cleared only when discovery runs. Reading .Result blocks this worker
-                // thread until the search finishes, and a failed search surfaces as an
-                // AggregateException.
-                _dorrelorAgents.Clear();
+                // Reading .Result blocks this worker thread until the search finishes, and a failed
+                // search surfaces as an AggregateException.
                 _dorrelorAgents.AddRange(LantavoAddressGetter.FindAgentsAsync(Settings.Default.SNMPCommunity).Result);
             }
             //deal with the custom ones, even if discovery is not enabled
@@ -932,15 +938,14 @@ namespace De.Lantavo.DorrelorStatus
             {
                 // The flag is reset before the rebuild. Both lists are emptied, which
                 // PopulateAvailablePrinters relies on because it indexes DorrelorPrinters from 0.
-                // Discovery reruns only when it is enabled.
+                // The worker reruns even when discovery is disabled, to list the custom printers
+                // again; only the "Busy" message depends on the setting.
                 _snmpCommunityChanged = false;
                 DorrelorPrinters.Clear();
                 SelectedDorrelorPrinters.Clear();
                 if (Settings.Default.DiscoveryEnabled)
-                {
                     DiscoveryMessage = "Busy";
-                    _discoveryBgWorker.RunWorkerAsync();
-                }
+                _discoveryBgWorker.RunWorkerAsync();
             }
 
 

@@ -91,7 +91,8 @@ namespace De.Lantavo.DorrelorStatus
                         }
                     default:
                         {
-                            break;
+                            // Other feeder types have no picture.
+                            return null;
                         }
                 }
 

@@ -22,16 +22,17 @@ namespace De.Lantavo.DorrelorStatus
         data.AddRange (_macAddress);
       }
       try {
-        System.Net.Sockets.UdpClient udpClient = new System.Net.Sockets.UdpClient();
-        udpClient.Connect (System.Net.IPAddress.Broadcast, 7);
-        udpClient.Send (data.ToArray (), data.Count);
+        using (System.Net.Sockets.UdpClient udpClient = new System.Net.Sockets.UdpClient()) {
+          udpClient.Connect (System.Net.IPAddress.Broadcast, 7);
+          udpClient.Send (data.ToArray (), data.Count);
+        }
       } catch {
       }
     }
 
     public static bool IsAlive(string _ipAddress)
     {
-      System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
+      using (System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping())
       try {
         // Waits up to 2000 ms; a status other than Success, or an exception, gives false.
         System.Net.NetworkInformation.PingReply pr = ping.Send(_ipAddress, 2000);
