@@ -128,9 +128,8 @@ namespace talvolio
                         return kia;
                     }
 
-                    var vka = agent.GetUniqueId();
-                    var x = vka;
-                    if (vka != null && kia.ka.GetUniqueId() != null && kia.ka.GetUniqueId().SequenceEqual(x))
+                    var uniqueId = agent.GetUniqueId();
+                    if (uniqueId != null && kia.ka.GetUniqueId() != null && kia.ka.GetUniqueId().SequenceEqual(uniqueId))
                     {
                         return kia;
                     }

@@ -37,17 +37,14 @@ namespace talvolio
             uint dwNeeded = 0;
             uint dwReturned = 0;
 
-            dwNeeded = 0;
-            dwReturned = 0;
             // A null printer name makes OpenPrinter open the local print server, so the forms
             // returned belong to the server, not to one printer.
             NativeMethods.OpenPrinter(IntPtr.Zero, out printerHandle, IntPtr.Zero);
             NativeMethods.EnumForms(printerHandle, 1, IntPtr.Zero, 0, ref dwNeeded, ref dwReturned);
 
-            IntPtr thatHandle;
             IntPtr buffer = Marshal.AllocHGlobal((int)dwNeeded);
-            thatHandle = buffer;
-            NativeMethods.EnumForms(printerHandle, 1, thatHandle, dwNeeded, ref dwNeeded, ref dwReturned);
+            IntPtr record = buffer;
+            NativeMethods.EnumForms(printerHandle, 1, record, dwNeeded, ref dwNeeded, ref dwReturned);
             FORM_INFO_1[] formInfo1 = new FORM_INFO_1[dwReturned];
             int i = 0;
             // j walks the records in the buffer while i marks the next slot to keep, so a record
@@ -55,14 +52,14 @@ namespace talvolio
             // with i = 2 and the two user forms in slots 0 and 1.
             for (int j = 0; j < dwReturned; j++)
             {
-                formInfo1[i] = (FORM_INFO_1)Marshal.PtrToStructure(thatHandle, typeof(FORM_INFO_1));
+                formInfo1[i] = (FORM_INFO_1)Marshal.PtrToStructure(record, typeof(FORM_INFO_1));
                 if (formInfo1[i].Flags == 0)
                 {
                     i++;
                 }
                 // Moves ahead by the marshalled size of one FORM_INFO_1 to reach the next record
                 // in the buffer.
-                thatHandle = new IntPtr(thatHandle.ToInt64() + Marshal.SizeOf(formInfo1[j]));
+                record = new IntPtr(record.ToInt64() + Marshal.SizeOf(formInfo1[j]));
             }
             // Trims the array to the kept records, dropping the stale slots at the end.
             if (i != dwReturned)

@@ -188,7 +188,7 @@ namespace talvolio
 
                     Kxi = new T();
                     mfl = System.IO.File.Open(Path.GetTempPath() + "\\" + _exportName, FileMode.OpenOrCreate);
-                    _drarezoInfo = MemoryMappedFile.CreateFromFile( (FileStream)mfl, @"Global\" + _exportName, 1048576, MemoryMappedFileAccess.ReadWrite, mmfSecurity, HandleInheritability.None, false);
+                    _drarezoInfo = MemoryMappedFile.CreateFromFile(mfl, @"Global\" + _exportName, 1048576, MemoryMappedFileAccess.ReadWrite, mmfSecurity, HandleInheritability.None, false);
                     if (_drarezoInfo == null) Dispose();
 
                 }
@@ -634,8 +634,7 @@ namespace talvolio
             Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(ka.IpAddress, r.AddressFamily, 161);
             using (ss)
             {
-                var x = ss.Walk(rootOid, (Dart.Snmp.SnmpVersion)1, snmpCommunity, null, ep, 3, 100);
-                return x;
+                return ss.Walk(rootOid, Dart.Snmp.SnmpVersion.Two, snmpCommunity, null, ep, 3, 100);
             }
         }
         public virtual void Default()

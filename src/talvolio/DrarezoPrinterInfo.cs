@@ -35,7 +35,6 @@ namespace talvolio
         /// hrDevice-indexed tables); scalars use ".0" instead.
         /// </summary>
         const string firstoffstring = ".1";
-        const int firstoff = 1;
 
         /// <summary>
         /// Runs once, before any other member of the type is used, so the MIB import is complete
@@ -45,7 +44,7 @@ namespace talvolio
         {
             // The value of the static components property at this moment is what the Manager
             // receives.
-            _snmpManager = new Manager(components); ;
+            _snmpManager = new Manager(components);
             Mib.Import(_snmpManager.Mib);
         }
 
@@ -213,16 +212,16 @@ namespace talvolio
         private static void ReadEntryListFromSNMP(VariableList x, ref drarezoAccountingEntry[] table, int index)
         {
             Mib.NodeName[] entryElementEntryNames = new Mib.NodeName[] {
-                (Mib.NodeName)Mib.NodeName.dorrelorAccountingQueryEntriesValues,
-                (Mib.NodeName)Mib.NodeName.kitAccountingQueryEntriesSAltForClientAuthToken,
-		        (Mib.NodeName)Mib.NodeName.kitAccountingQueryEntriesSAltForClientAuthSalt,
-		        (Mib.NodeName)Mib.NodeName.kitAccountingQueryEntriesSAltForServerAuthSalt
+                Mib.NodeName.dorrelorAccountingQueryEntriesValues,
+                Mib.NodeName.kitAccountingQueryEntriesSAltForClientAuthToken,
+		        Mib.NodeName.kitAccountingQueryEntriesSAltForClientAuthSalt,
+		        Mib.NodeName.kitAccountingQueryEntriesSAltForServerAuthSalt
                  };
             Mib.NodeName[] prefixEntryNames = new Mib.NodeName[] {
-                (Mib.NodeName)Mib.NodeName.dorrelorAccountingPrefixEntriesValues,
-                (Mib.NodeName)Mib.NodeName.kitAccountingPrefixEntriesSAltForClientAuthToken,
-		        (Mib.NodeName)Mib.NodeName.kitAccountingPrefixEntriesSAltForClientAuthSalt,
-		        (Mib.NodeName)Mib.NodeName.kitAccountingPrefixEntriesSAltForServerAuthSalt
+                Mib.NodeName.dorrelorAccountingPrefixEntriesValues,
+                Mib.NodeName.kitAccountingPrefixEntriesSAltForClientAuthToken,
+		        Mib.NodeName.kitAccountingPrefixEntriesSAltForClientAuthSalt,
+		        Mib.NodeName.kitAccountingPrefixEntriesSAltForServerAuthSalt
             };
 
             Mib.NodeName[][] eientrynames = new Mib.NodeName[][] { entryElementEntryNames, prefixEntryNames };
@@ -232,7 +231,7 @@ namespace talvolio
             List<drarezoAccountingEntryElement> entryList = new List<drarezoAccountingEntryElement>();
             // For index 0 the row suffix is "" and rows are read from column.1 onward; for index 2
             // it is ".2", so reading starts at column.2.1.
-            string offString = index != 0 ? string.Format(".{0}", index - 1 + 1) : "";
+            string offString = index != 0 ? string.Format(".{0}", index) : "";
             string off = offString + firstoffstring;
             MibNode l, l_c, l_e, l_s;
 
@@ -473,7 +472,7 @@ namespace talvolio
         private static void ReadInputsFromSNMP(VariableList x, ref gvdprtInput[] Inputs)
         {
             int[] ia = null;
-            ReadIntListFromSNMPoffset((Enum)Mib.NodeName.prtInputIndex, x, ref ia,firstoffstring);
+            ReadIntListFromSNMPoffset(Mib.NodeName.prtInputIndex, x, ref ia,firstoffstring);
             Inputs = new gvdprtInput[ia.Count()];
             for (int j = 0; j < ia.Count(); j++)
             {
@@ -482,20 +481,20 @@ namespace talvolio
                 // Other columns are read by position, not by the index value: for j = 2 the suffix
                 // is ".1.3". This assumes the rows are numbered 1..n without gaps.
                 string off = string.Format(".1.{0}",(j + 1));
-                Inputs[j].Type = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputType, x, off);
-                Inputs[j].DimUnit = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputDimUnit, x, off);
-                Inputs[j].MediaDimFeedDirDeclared = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputMediaDimFeedDirDeclared, x, off);
-                Inputs[j].MediaDimXFeedDirDeclared = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputMediaDimXFeedDirDeclared, x, off);
-                Inputs[j].MediaDimFeedDirChosen = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputMediaDimFeedDirChosen, x, off);
-                Inputs[j].MediaDimXFeedDirChosen = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputMediaDimXFeedDirChosen, x, off);
-                Inputs[j].CapacityUnit = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputCapacityUnit, x, off);
-                Inputs[j].MaxCapacity = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputMaxCapacity, x, off);
-                Inputs[j].CurrentLevel = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputCurrentLevel, x, off);
-                Inputs[j].Status = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtInputStatus, x, off);
-                ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtInputMediaName, x, off, ref Inputs[j].MediaName);
-                ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtInputName, x, off, ref Inputs[j].Name);
-                Inputs[j].MediaWeight = ReadIntFromSNMPoffset((Enum)Mib.NodeName.dorrelorPrtInputMediaWeight, x, off);
-                ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorPrtInputMediaType, x, off, ref Inputs[j].MediaType);
+                Inputs[j].Type = ReadIntFromSNMPoffset(Mib.NodeName.prtInputType, x, off);
+                Inputs[j].DimUnit = ReadIntFromSNMPoffset(Mib.NodeName.prtInputDimUnit, x, off);
+                Inputs[j].MediaDimFeedDirDeclared = ReadIntFromSNMPoffset(Mib.NodeName.prtInputMediaDimFeedDirDeclared, x, off);
+                Inputs[j].MediaDimXFeedDirDeclared = ReadIntFromSNMPoffset(Mib.NodeName.prtInputMediaDimXFeedDirDeclared, x, off);
+                Inputs[j].MediaDimFeedDirChosen = ReadIntFromSNMPoffset(Mib.NodeName.prtInputMediaDimFeedDirChosen, x, off);
+                Inputs[j].MediaDimXFeedDirChosen = ReadIntFromSNMPoffset(Mib.NodeName.prtInputMediaDimXFeedDirChosen, x, off);
+                Inputs[j].CapacityUnit = ReadIntFromSNMPoffset(Mib.NodeName.prtInputCapacityUnit, x, off);
+                Inputs[j].MaxCapacity = ReadIntFromSNMPoffset(Mib.NodeName.prtInputMaxCapacity, x, off);
+                Inputs[j].CurrentLevel = ReadIntFromSNMPoffset(Mib.NodeName.prtInputCurrentLevel, x, off);
+                Inputs[j].Status = ReadIntFromSNMPoffset(Mib.NodeName.prtInputStatus, x, off);
+                ReadStringFromSNMPoffset(Mib.NodeName.prtInputMediaName, x, off, ref Inputs[j].MediaName);
+                ReadStringFromSNMPoffset(Mib.NodeName.prtInputName, x, off, ref Inputs[j].Name);
+                Inputs[j].MediaWeight = ReadIntFromSNMPoffset(Mib.NodeName.dorrelorPrtInputMediaWeight, x, off);
+                ReadStringFromSNMPoffset(Mib.NodeName.dorrelorPrtInputMediaType, x, off, ref Inputs[j].MediaType);
             }
         }
         /// <summary>
@@ -505,7 +504,7 @@ namespace talvolio
         private static void ReadCountersFromSNMP(VariableList x, ref gvdkipCounter[] Counters)
         {
             ulong[] ua = null;
-            ReadULongListFromSNMP((Enum)Mib.NodeName.dorrelorCounterIndex, x, ref ua);
+            ReadULongListFromSNMP(Mib.NodeName.dorrelorCounterIndex, x, ref ua);
             if (ua != null)
             {
                 Counters = new gvdkipCounter[ua.Count()];
@@ -516,9 +515,9 @@ namespace talvolio
                     // Counter rows use a single-arc suffix, ".1", ".2" and so on, taken from the
                     // position j + 1, while Index holds the value read from the index column.
                     string off = string.Format(".{0}", j + 1);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorCounterDisplayName, x, off, ref Counters[j].DisplayName);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorCounterTotal, x, off, ref Counters[j].Total);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorCounterUnit, x, off, ref Counters[j].Unit);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorCounterDisplayName, x, off, ref Counters[j].DisplayName);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorCounterTotal, x, off, ref Counters[j].Total);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorCounterUnit, x, off, ref Counters[j].Unit);
                 }
             }
             else
@@ -531,15 +530,15 @@ namespace talvolio
         private static void ReadMarkerColorantsFromSNMP(VariableList x, ref gvdprtMarkerColorant[] Colorants)
         {
             int[] ia = null;
-            ReadIntListFromSNMPoffset((Enum)Mib.NodeName.prtMarkerColorantIndex, x, ref ia, firstoffstring);
+            ReadIntListFromSNMPoffset(Mib.NodeName.prtMarkerColorantIndex, x, ref ia, firstoffstring);
             Colorants = new gvdprtMarkerColorant[ia.Count()];
             for (int j = 0; j < Colorants.Count(); j++)
             {
                 Colorants[j] = new gvdprtMarkerColorant();
                 Colorants[j].Index = ia[j];
                 string off = string.Format(".1.{0}",(j + 1));
-                Colorants[j].Role = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerColorantRole, x, off);
-                ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtMarkerColorantValue, x, off, ref Colorants[j].Value);
+                Colorants[j].Role = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerColorantRole, x, off);
+                ReadStringFromSNMPoffset(Mib.NodeName.prtMarkerColorantValue, x, off, ref Colorants[j].Value);
             }
         }
         /// <summary>
@@ -549,7 +548,7 @@ namespace talvolio
         private static void ReadVersionsFromSNMP(VariableList x, ref gvdkipInformation[] VersionInfo)
         {
             ulong[] ua = null;
-            ReadULongListFromSNMP((Enum)Mib.NodeName.dorrelorInformationIndex, x, ref ua);
+            ReadULongListFromSNMP(Mib.NodeName.dorrelorInformationIndex, x, ref ua);
             if (ua != null)
             {
                 VersionInfo = new gvdkipInformation[ua.Count()];
@@ -558,8 +557,8 @@ namespace talvolio
                     VersionInfo[j] = new gvdkipInformation();
                     VersionInfo[j].Index = (int)ua[j];
                     string off = string.Format(".{0}",(j + 1));
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorInformationDisplayName, x, off, ref VersionInfo[j].DisplayName);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorInformationVersion, x, off, ref VersionInfo[j].Version);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorInformationDisplayName, x, off, ref VersionInfo[j].DisplayName);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorInformationVersion, x, off, ref VersionInfo[j].Version);
                 }
             }
             else
@@ -572,7 +571,7 @@ namespace talvolio
         private static void ReadPendingJobsFromSNMP(VariableList x, ref gvdkipPendingJob[] PendingJobInfo)
         {
             ulong[] ua = null;
-            ReadULongListFromSNMP((Enum)Mib.NodeName.dorrelorQueuePendingJobIndex, x, ref ua);
+            ReadULongListFromSNMP(Mib.NodeName.dorrelorQueuePendingJobIndex, x, ref ua);
             if (ua != null)
             {
                 PendingJobInfo = new gvdkipPendingJob[ua.Count()];
@@ -581,14 +580,14 @@ namespace talvolio
                     PendingJobInfo[j] = new gvdkipPendingJob();
                     PendingJobInfo[j].Index = (int)ua[j];
                     string off = string.Format(".{0}",(j + 1));
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingTitle, x, off, ref PendingJobInfo[j].dorrelorQueuePendingTitle);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingUserName, x, off, ref PendingJobInfo[j].dorrelorQueuePendingUserName);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingMediaName, x, off, ref PendingJobInfo[j].dorrelorQueuePendingMediaName);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingTitle, x, off, ref PendingJobInfo[j].dorrelorQueuePendingTitle);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingUserName, x, off, ref PendingJobInfo[j].dorrelorQueuePendingUserName);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingMediaName, x, off, ref PendingJobInfo[j].dorrelorQueuePendingMediaName);
                     // This column is the one VariableToString formats as a date and time instead
                     // of decoding it as UTF-8.
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingLastSubmitted, x, off, ref PendingJobInfo[j].dorrelorQueuePendingLastSubmitted);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingStatus, x, off, ref PendingJobInfo[j].dorrelorQueuePendingStatus);
-                    ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorQueuePendingState, x, off, ref PendingJobInfo[j].dorrelorQueuePendingState);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingLastSubmitted, x, off, ref PendingJobInfo[j].dorrelorQueuePendingLastSubmitted);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingStatus, x, off, ref PendingJobInfo[j].dorrelorQueuePendingStatus);
+                    ReadStringFromSNMPoffset(Mib.NodeName.dorrelorQueuePendingState, x, off, ref PendingJobInfo[j].dorrelorQueuePendingState);
                 }
             }
             else
@@ -604,9 +603,9 @@ namespace talvolio
             try
             {
 
-                ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorQueueCurrentJobTitle, x, ref CurrentJob.dorrelorQueueCurrentJobTitle);
-                ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorQueueCurrentJobStatus, x, ref CurrentJob.dorrelorQueueCurrentJobStatus);
-                ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorQueueCurrentJobState, x, ref CurrentJob.dorrelorQueueCurrentJobState);
+                ReadStringFromSNMP(Mib.NodeName.dorrelorQueueCurrentJobTitle, x, ref CurrentJob.dorrelorQueueCurrentJobTitle);
+                ReadStringFromSNMP(Mib.NodeName.dorrelorQueueCurrentJobStatus, x, ref CurrentJob.dorrelorQueueCurrentJobStatus);
+                ReadStringFromSNMP(Mib.NodeName.dorrelorQueueCurrentJobState, x, ref CurrentJob.dorrelorQueueCurrentJobState);
             }
             catch
             {
@@ -620,7 +619,7 @@ namespace talvolio
         private static void ReadMarkerSuppliesFromSNMP(VariableList x, ref gvdprtMarkerSupplies[] MarkerSupplies, int colorants)
         {
             int[] ia = null;
-            ReadIntListFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesIndex, x, ref ia, firstoffstring);
+            ReadIntListFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesIndex, x, ref ia, firstoffstring);
             // For example, with no prtMarkerSuppliesIndex rows and colorants = 4, four records are
             // made with Index 1..4, and their other columns are read from ".1.1" to ".1.4".
             MarkerSupplies = new gvdprtMarkerSupplies[(ia != null) && (ia.Count() != 0) ? ia.Count() : colorants];
@@ -629,14 +628,14 @@ namespace talvolio
                 MarkerSupplies[j] = new gvdprtMarkerSupplies();
                 MarkerSupplies[j].Index = ((ia != null) && (ia.Count() != 0) ? ia[j] : (j + 1));
                 string off = string.Format(".1.{0}", (j + 1));
-                MarkerSupplies[j].MarkerIndex = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesMarkerIndex, x, off);
-                MarkerSupplies[j].ColorantIndex = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesColorantIndex, x, off);
-                MarkerSupplies[j].Class = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesClass, x, off);
-                MarkerSupplies[j].Type = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesType, x, off);
-                ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesDescription, x, off, ref MarkerSupplies[j].Description);
-                MarkerSupplies[j].SupplyUnit = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesSupplyUnit, x, off);
-                MarkerSupplies[j].MaxCapacity = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesMaxCapacity, x, off);
-                MarkerSupplies[j].Level = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSuppliesLevel, x, off);
+                MarkerSupplies[j].MarkerIndex = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesMarkerIndex, x, off);
+                MarkerSupplies[j].ColorantIndex = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesColorantIndex, x, off);
+                MarkerSupplies[j].Class = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesClass, x, off);
+                MarkerSupplies[j].Type = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesType, x, off);
+                ReadStringFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesDescription, x, off, ref MarkerSupplies[j].Description);
+                MarkerSupplies[j].SupplyUnit = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesSupplyUnit, x, off);
+                MarkerSupplies[j].MaxCapacity = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesMaxCapacity, x, off);
+                MarkerSupplies[j].Level = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSuppliesLevel, x, off);
             }
         }
         /// <summary>
@@ -646,27 +645,27 @@ namespace talvolio
         private static void ReadMarkersFromSNMP(VariableList x, ref gvdprtMarker[] Markers)
         {
             int[] ia = null;
-            ReadIntListFromSNMPoffset((Enum)Mib.NodeName.prtMarkerIndex, x, ref ia, firstoffstring);
+            ReadIntListFromSNMPoffset(Mib.NodeName.prtMarkerIndex, x, ref ia, firstoffstring);
             Markers = new gvdprtMarker[ia.Count()];
             for (int j = 0; j < Markers.Count(); j++)
             {
                 Markers[j] = new gvdprtMarker();
                 Markers[j].Index = ia[j];
                 string off = string.Format(".1.{0}", (j + 1));
-                Markers[j].MarkTech = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerMarkTech, x, off);
-                Markers[j].CounterUnit = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerCounterUnit, x, off);
-                Markers[j].LifeCount = ReadCounterFromSNMPoffset((Enum)Mib.NodeName.prtMarkerLifeCount, x, off);
-                Markers[j].PowerOnCount = ReadCounterFromSNMPoffset((Enum)Mib.NodeName.prtMarkerPowerOnCount, x, off);
-                Markers[j].ProcessColorants = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerProcessColorants, x, off);
-                Markers[j].SpotColorants = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSpotColorants, x, off);
-                Markers[j].AddressabilityUnit = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerAddressabilityUnit, x, off);
-                Markers[j].AddressabilityFeedDir = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerAddressabilityFeedDir, x, off);
-                Markers[j].AddressabilityXFeedDir = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerAddressabilityXFeedDir, x, off);
-                Markers[j].NorthMargin = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerNorthMargin, x, off);
-                Markers[j].SouthMargin = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerSouthMargin, x, off);
-                Markers[j].WestMargin = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerWestMargin, x, off);
-                Markers[j].EastMargin = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerEastMargin, x, off);
-                Markers[j].Status = ReadIntFromSNMPoffset((Enum)Mib.NodeName.prtMarkerStatus, x, off);
+                Markers[j].MarkTech = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerMarkTech, x, off);
+                Markers[j].CounterUnit = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerCounterUnit, x, off);
+                Markers[j].LifeCount = ReadCounterFromSNMPoffset(Mib.NodeName.prtMarkerLifeCount, x, off);
+                Markers[j].PowerOnCount = ReadCounterFromSNMPoffset(Mib.NodeName.prtMarkerPowerOnCount, x, off);
+                Markers[j].ProcessColorants = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerProcessColorants, x, off);
+                Markers[j].SpotColorants = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSpotColorants, x, off);
+                Markers[j].AddressabilityUnit = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerAddressabilityUnit, x, off);
+                Markers[j].AddressabilityFeedDir = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerAddressabilityFeedDir, x, off);
+                Markers[j].AddressabilityXFeedDir = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerAddressabilityXFeedDir, x, off);
+                Markers[j].NorthMargin = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerNorthMargin, x, off);
+                Markers[j].SouthMargin = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerSouthMargin, x, off);
+                Markers[j].WestMargin = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerWestMargin, x, off);
+                Markers[j].EastMargin = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerEastMargin, x, off);
+                Markers[j].Status = ReadIntFromSNMPoffset(Mib.NodeName.prtMarkerStatus, x, off);
             }
         }
 
@@ -677,19 +676,19 @@ namespace talvolio
         public static void FillKS(drarezoStatusInfo ks, VariableList x)
         {
 
-            ReadStringFromSNMP((Enum)NodeName.sysDescr, x, ref ks.DeviceDescr);
-            ReadStringFromSNMP((Enum)NodeName.sysName, x, ref ks.sysName);
-            ks.DeviceUpTime = ReadTimeTicksFromSNMP((Enum)NodeName.sysUpTime, x);
+            ReadStringFromSNMP(NodeName.sysDescr, x, ref ks.DeviceDescr);
+            ReadStringFromSNMP(NodeName.sysName, x, ref ks.sysName);
+            ks.DeviceUpTime = ReadTimeTicksFromSNMP(NodeName.sysUpTime, x);
             // ifPhysAddress.1 is the first interface's hardware address; it is stored as raw bytes
             // and stays null when absent.
-            ks.MACAddress = ReadByteArrayFromSNMPoffset((Enum)NodeName.ifPhysAddress, x, firstoffstring);
-            ks.hrDeviceStatus = ReadIntFromSNMPoffset((Enum)Mib.NodeName.hrDeviceStatus, x, firstoffstring);
-            ks.hrDeviceType = ReadIntFromSNMPoffset((Enum)Mib.NodeName.hrDeviceType, x, firstoffstring);
-            ks.hrPrinterStatus = ReadIntFromSNMPoffset((Enum)Mib.NodeName.hrPrinterStatus, x, firstoffstring);
-            ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorQueueCurrentDisplayPrinterState, x, ref ks.dorrelorQueueCurrentDisplayPrinterState);
-            ks.DeviceID = ReadByteArrayFromSNMP((Enum)Mib.NodeName.dorrelorPrinterDeviceId, x);
+            ks.MACAddress = ReadByteArrayFromSNMPoffset(NodeName.ifPhysAddress, x, firstoffstring);
+            ks.hrDeviceStatus = ReadIntFromSNMPoffset(Mib.NodeName.hrDeviceStatus, x, firstoffstring);
+            ks.hrDeviceType = ReadIntFromSNMPoffset(Mib.NodeName.hrDeviceType, x, firstoffstring);
+            ks.hrPrinterStatus = ReadIntFromSNMPoffset(Mib.NodeName.hrPrinterStatus, x, firstoffstring);
+            ReadStringFromSNMP(Mib.NodeName.dorrelorQueueCurrentDisplayPrinterState, x, ref ks.dorrelorQueueCurrentDisplayPrinterState);
+            ks.DeviceID = ReadByteArrayFromSNMP(Mib.NodeName.dorrelorPrinterDeviceId, x);
             string deviceId = null;
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.hrDeviceDescr, x, firstoffstring, ref deviceId);
+            ReadStringFromSNMPoffset(Mib.NodeName.hrDeviceDescr, x, firstoffstring, ref deviceId);
             // hrDeviceDescr is parsed as a key:value; list. "MFG:ABC;MDL:500;" gives ModelName
             // "ABC 500"; a value without its closing ';' runs to the end. A description without
             // both tags leaves ModelName as it was.
@@ -703,9 +702,9 @@ namespace talvolio
                 String mdl = end < 0 ? deviceId.Substring(start) : deviceId.Substring(start, end - start);
                 ks.ModelName = mfg + " " + mdl;
             }
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.prtGeneralPrinterName, x, firstoffstring, ref ks.PrinterName);
-            ks.hrPrinterDetectedErrorState = ReadByteArrayFromSNMPoffset((Enum)Mib.NodeName.hrPrinterDetectedErrorState, x, firstoffstring);
-            ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorLocalizationCurrentLocalization, x, ref ks.prtGeneralCurrentLocalization);
+            ReadStringFromSNMPoffset(Mib.NodeName.prtGeneralPrinterName, x, firstoffstring, ref ks.PrinterName);
+            ks.hrPrinterDetectedErrorState = ReadByteArrayFromSNMPoffset(Mib.NodeName.hrPrinterDetectedErrorState, x, firstoffstring);
+            ReadStringFromSNMP(Mib.NodeName.dorrelorLocalizationCurrentLocalization, x, ref ks.prtGeneralCurrentLocalization);
 
             ReadInputsFromSNMP(x, ref ks.InputInfos);
 
@@ -757,11 +756,11 @@ namespace talvolio
             FillKS(kpud.dorrelorStatus, x);
             FillKAI(kpud.dorrelorAccounting, x);
             ReadgvdExitTrayLocationListFromSNMP(x, ref kpud.dorrelorExitTrayLocations);
-            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorPSPresets, new Mib.NodeName[] { (Mib.NodeName)Mib.NodeName.dorrelorPSPresetListValues, (Mib.NodeName)Mib.NodeName.dorrelorPSPresetListNames, (Mib.NodeName)Mib.NodeName.dorrelorPSPresetListIsDefault });
-            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorHPGLPresets, new Mib.NodeName[] { (Mib.NodeName)Mib.NodeName.dorrelorHPGLPresetListValues, (Mib.NodeName)Mib.NodeName.dorrelorHPGLPresetListNames, (Mib.NodeName)Mib.NodeName.dorrelorHPGLPresetListIsDefault });
-            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorQualityPresets, new Mib.NodeName[] { (Mib.NodeName)Mib.NodeName.dorrelorQualityPresetListValues, (Mib.NodeName)Mib.NodeName.dorrelorQualityPresetListNames, (Mib.NodeName)Mib.NodeName.dorrelorQualityPresetListIsDefault });
-            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorStampPresets, new Mib.NodeName[] { (Mib.NodeName)Mib.NodeName.dorrelorStampPresetListValues, (Mib.NodeName)Mib.NodeName.dorrelorStampPresetListNames, (Mib.NodeName)Mib.NodeName.dorrelorStampPresetListIsDefault });
-            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorFolderPresets, new Mib.NodeName[] { (Mib.NodeName)Mib.NodeName.dorrelorFolderPresetListValues, (Mib.NodeName)Mib.NodeName.dorrelorFolderPresetListNames, (Mib.NodeName)Mib.NodeName.dorrelorFolderPresetListIsDefault });
+            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorPSPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorPSPresetListValues, Mib.NodeName.dorrelorPSPresetListNames, Mib.NodeName.dorrelorPSPresetListIsDefault });
+            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorHPGLPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorHPGLPresetListValues, Mib.NodeName.dorrelorHPGLPresetListNames, Mib.NodeName.dorrelorHPGLPresetListIsDefault });
+            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorQualityPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorQualityPresetListValues, Mib.NodeName.dorrelorQualityPresetListNames, Mib.NodeName.dorrelorQualityPresetListIsDefault });
+            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorStampPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorStampPresetListValues, Mib.NodeName.dorrelorStampPresetListNames, Mib.NodeName.dorrelorStampPresetListIsDefault });
+            ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorFolderPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorFolderPresetListValues, Mib.NodeName.dorrelorFolderPresetListNames, Mib.NodeName.dorrelorFolderPresetListIsDefault });
             ReadgvdConfigurationListFromSNMP(x, ref kpud.dorrelorConfigurations);
             ReadgvdPaperSizeListFromSNMP(x, ref kpud.dorrelorPaperSizes);
             // User forms are appended after the device's sizes, so dorrelorPaperSizes must be
@@ -912,7 +911,7 @@ namespace talvolio
             // These defaults survive when the results column is absent, because
             // ReadBoolListFromSNMP then leaves the array untouched.
             bool[] boolResults = new bool[] { true, true, true };
-            ReadBoolListFromSNMP((Enum)Mib.NodeName.dorrelorAccountingQueryResults, x, ref boolResults);
+            ReadBoolListFromSNMP(Mib.NodeName.dorrelorAccountingQueryResults, x, ref boolResults);
             // A present column with fewer than three rows leaves all three flags at their previous
             // values.
             if (boolResults.Count() >= 3)
@@ -921,32 +920,32 @@ namespace talvolio
                 kai.clearAfterPrint = boolResults[1];
                 kai.ignoreRequiredMember = boolResults[2];
             }
-            kai.sessionSalt = ReadByteArrayFromSNMP((Enum)Mib.NodeName.dorrelorAccountingSaltSessionSalt, x);
+            kai.sessionSalt = ReadByteArrayFromSNMP(Mib.NodeName.dorrelorAccountingSaltSessionSalt, x);
             // The salt timestamp is a Windows file time (100 ns units) taken when this read
             // completes, not a time reported by the device.
             kai.saltTime = DateTime.UtcNow.ToFileTime();
             // Entry 0 uses the Query columns; its access, default and label are scalars (".0"),
             // unlike entries 1 and 2.
             ReadEntryListFromSNMP(x, ref kai.Entries, 0);
-            UpdateAccountingInfo(ReadIntFromSNMP((Enum)Mib.NodeName.dorrelorAccountingEntryPrefixAccess, x), kai.Entries[0]);
-            ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorAccountingEntryPrefixDefault, x, ref kai.Entries[0].defaultValue);
-            ReadStringFromSNMP((Enum)Mib.NodeName.dorrelorAccountingEntryPrefixLabel, x, ref kai.Entries[0].label);
+            UpdateAccountingInfo(ReadIntFromSNMP(Mib.NodeName.dorrelorAccountingEntryPrefixAccess, x), kai.Entries[0]);
+            ReadStringFromSNMP(Mib.NodeName.dorrelorAccountingEntryPrefixDefault, x, ref kai.Entries[0].defaultValue);
+            ReadStringFromSNMP(Mib.NodeName.dorrelorAccountingEntryPrefixLabel, x, ref kai.Entries[0].label);
             // Entries 1 and 2 use the Prefix columns with row prefixes ".1" and ".2"; their
             // access, default, label and type id are read from the element columns at the same
             // instance.
             ReadEntryListFromSNMP(x, ref kai.Entries, 1);
-            string off = string.Format(".{0}",(1));
-            UpdateAccountingInfo(ReadIntFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementAccess, x, off), kai.Entries[1]);
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementDefault, x, off, ref kai.Entries[1].defaultValue);
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementLabel, x, off, ref kai.Entries[1].label);
-            kai.Entries[1].typeId = ReadIntFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementTypeID, x, off);
-            off = string.Format(".{0}",(2));
+            string off = ".1";
+            UpdateAccountingInfo(ReadIntFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementAccess, x, off), kai.Entries[1]);
+            ReadStringFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementDefault, x, off, ref kai.Entries[1].defaultValue);
+            ReadStringFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementLabel, x, off, ref kai.Entries[1].label);
+            kai.Entries[1].typeId = ReadIntFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementTypeID, x, off);
+            off = ".2";
             ReadEntryListFromSNMP(x, ref kai.Entries, 2);
-            UpdateAccountingInfo(ReadIntFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementAccess, x, off), kai.Entries[2]);
+            UpdateAccountingInfo(ReadIntFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementAccess, x, off), kai.Entries[2]);
 
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementDefault, x, off, ref kai.Entries[2].defaultValue);
-            ReadStringFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementLabel, x, off, ref kai.Entries[2].label);
-            kai.Entries[2].typeId = ReadIntFromSNMPoffset((Enum)Mib.NodeName.dorrelorAccountingEntryElementTypeID, x, off);
+            ReadStringFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementDefault, x, off, ref kai.Entries[2].defaultValue);
+            ReadStringFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementLabel, x, off, ref kai.Entries[2].label);
+            kai.Entries[2].typeId = ReadIntFromSNMPoffset(Mib.NodeName.dorrelorAccountingEntryElementTypeID, x, off);
         }
 
         /// <summary>
