@@ -25,11 +25,11 @@ namespace talvolio
         /// Counts start signals; it exists only while the constructor runs and is set to null
         /// afterwards.
         /// </summary>
-        public Semaphore gpiSemaphoreStart;
+        public Semaphore startSemaphore;
 
-        private Thread KPUDThread;
-        private Thread KAIThread;
-        private Thread KSIThread;
+        private Thread UiDataThread;
+        private Thread AccountingThread;
+        private Thread StatusThread;
 
         public void Dispose()
         {
@@ -39,8 +39,8 @@ namespace talvolio
 
         protected virtual void Dispose(bool disposing)
         {
-            if (gpiSemaphoreStart != null)
-                gpiSemaphoreStart.Dispose();
+            if (startSemaphore != null)
+                startSemaphore.Dispose();
         }
 
         public static void endAll()
@@ -68,23 +68,23 @@ namespace talvolio
             ka = vka;
             // The initial count is 0 and the maximum 3, allowing one release for each of the three
             // threads.
-            gpiSemaphoreStart = new Semaphore(0, 3);
-            KPUDThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoPdUiData>);
-            KPUDThread.Name = "SNMP<drarezoPdUiData>";
-            KPUDThread.Start(this);
-            KAIThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoAccountingInfo>);
-            KAIThread.Name = "SNMP<drarezoAccountingInfo>";
-            KAIThread.Start(this);
-            KSIThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoStatusInfo>);
-            KSIThread.Name = "SNMP<drarezoStatusInfo>";
-            KSIThread.Start(this);
+            startSemaphore = new Semaphore(0, 3);
+            UiDataThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoPdUiData>);
+            UiDataThread.Name = "SNMP<drarezoPdUiData>";
+            UiDataThread.Start(this);
+            AccountingThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoAccountingInfo>);
+            AccountingThread.Name = "SNMP<drarezoAccountingInfo>";
+            AccountingThread.Start(this);
+            StatusThread = new Thread(DrarezoPrinterInfo.DoSnmpWork<drarezoStatusInfo>);
+            StatusThread.Name = "SNMP<drarezoStatusInfo>";
+            StatusThread.Start(this);
             // Blocks the constructing thread until three releases have arrived; the entry becomes
             // findable only after this.
-            gpiSemaphoreStart.WaitOne();
-            gpiSemaphoreStart.WaitOne();
-            gpiSemaphoreStart.WaitOne();
-            gpiSemaphoreStart.Dispose();
-            gpiSemaphoreStart = null;
+            startSemaphore.WaitOne();
+            startSemaphore.WaitOne();
+            startSemaphore.WaitOne();
+            startSemaphore.Dispose();
+            startSemaphore = null;
             lock (_list)
             {
                 _list.Add(this);
@@ -96,18 +96,18 @@ namespace talvolio
         {
             // All three threads are aborted first and joined afterwards, so their shutdowns
             // overlap instead of running one after another.
-            if (KPUDThread != null)
-                KPUDThread.Abort();
-            if (KAIThread != null)
-                KAIThread.Abort();
-            if (KSIThread != null)
-                KSIThread.Abort();
-            if (KPUDThread != null)
-                KPUDThread.Join();
-            if (KAIThread != null)
-                KAIThread.Join();
-            if (KSIThread != null)
-                KSIThread.Join();
+            if (UiDataThread != null)
+                UiDataThread.Abort();
+            if (AccountingThread != null)
+                AccountingThread.Abort();
+            if (StatusThread != null)
+                StatusThread.Abort();
+            if (UiDataThread != null)
+                UiDataThread.Join();
+            if (AccountingThread != null)
+                AccountingThread.Join();
+            if (StatusThread != null)
+                StatusThread.Join();
             lock (_list)
             {
                 _list.Remove(this);

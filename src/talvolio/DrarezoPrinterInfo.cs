@@ -401,7 +401,7 @@ namespace talvolio
 
         /// <summary>
         /// Column walk producing bools through BoolFromVariable. When row .1 is missing, ba keeps
-        /// its incoming array, which FillKAI relies on for its defaults.
+        /// its incoming array, which FillAccounting relies on for its defaults.
         /// </summary>
         private static void ReadBoolListFromSNMP(Enum nn, VariableList x, ref bool[] ba)
         {
@@ -673,7 +673,7 @@ namespace talvolio
         /// Fills the general status object. The system-group scalars come first, then values of the
         /// first interface and first hrDevice (suffix ".1"), the parsed model name, and the tables.
         /// </summary>
-        public static void FillKS(drarezoStatusInfo ks, VariableList x)
+        public static void FillStatus(drarezoStatusInfo ks, VariableList x)
         {
 
             ReadStringFromSNMP(NodeName.sysDescr, x, ref ks.DeviceDescr);
@@ -751,10 +751,10 @@ namespace talvolio
         /// preset lists, configurations and paper sizes. Paper sizes from the device are followed
         /// by locally defined user forms.
         /// </summary>
-        public static void FillKPUD(drarezoPdUiData kpud, VariableList x)
+        public static void FillUiData(drarezoPdUiData kpud, VariableList x)
         {
-            FillKS(kpud.dorrelorStatus, x);
-            FillKAI(kpud.dorrelorAccounting, x);
+            FillStatus(kpud.dorrelorStatus, x);
+            FillAccounting(kpud.dorrelorAccounting, x);
             ReadgvdExitTrayLocationListFromSNMP(x, ref kpud.dorrelorExitTrayLocations);
             ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorPSPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorPSPresetListValues, Mib.NodeName.dorrelorPSPresetListNames, Mib.NodeName.dorrelorPSPresetListIsDefault });
             ReadgvdintPresetListFromSNMP(x, ref kpud.dorrelorHPGLPresets, new Mib.NodeName[] { Mib.NodeName.dorrelorHPGLPresetListValues, Mib.NodeName.dorrelorHPGLPresetListNames, Mib.NodeName.dorrelorHPGLPresetListIsDefault });
@@ -786,7 +786,7 @@ namespace talvolio
         /// agent's IP address, fills kxi and returns true. Any exception resets kxi and returns
         /// false, so a caller always receives a usable object.
         /// </summary>
-        public static bool doSNMPWork<T>(LantavoDorrelorAgent ka, ref T kxi, string snmpCommunity = "public") where T : SnmpRead, new()
+        public static bool ReadOnce<T>(LantavoDorrelorAgent ka, ref T kxi, string snmpCommunity = "public") where T : SnmpRead, new()
         {
 
             if (kxi == null)
@@ -809,7 +809,7 @@ namespace talvolio
 
         /// <summary>
         /// Polling thread body for one device; arg must be a DorrelorAgentAccess. It walks the
-        /// device's subtree over SNMPv2c with community "public" on port 161, fills m.Kxi,
+        /// device's subtree over SNMPv2c with community "public" on port 161, fills m.Data,
         /// publishes it, and then loops for as long as no exception escapes.
         /// </summary>
         public static void DoSnmpWork<T>(Object arg) where T:SnmpRead, new()
@@ -825,9 +825,9 @@ namespace talvolio
                 IPAddress i = IPAddress.Parse(k.ka.IpAddress);
                 Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
                 // The initial walk; rootOid selects which subtree the reader type T wants.
-                VariableList vl = ss.Walk(m.Kxi.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
+                VariableList vl = ss.Walk(m.Data.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
                 
-                m.Kxi.Fill(vl);
+                m.Data.Fill(vl);
                 m.PutOut(false);
                 gotMib = true;
             }
@@ -837,14 +837,14 @@ namespace talvolio
                 // published instead, and the info mutex is released here.
                 T t = default(T);
                 PreviousAccess<T>.Find(ref k.ka, ref t);
-                m.Kxi = t;
+                m.Data = t;
                 m.PutOut(false);
                 m.InfoMutex.ReleaseMutex();
                 m.ShadowInfoMutex = false;
             }
             // The start semaphore is released on both paths, after the first publish, so a caller
             // waiting on it sees either fresh or previous data.
-            k.gpiSemaphoreStart.Release();
+            k.startSemaphore.Release();
             try
             {
                 // This loop has no exit of its own; it ends only when an exception escapes the
@@ -863,7 +863,7 @@ namespace talvolio
                         // Ticks are 100 ns units. With TickTimeout = 10,000,000 (one second), a
                         // request within one second of m.Time is skipped and the data published
                         // earlier stays in place.
-                        if (m.Time + m.Kxi.TickTimeout >= time)
+                        if (m.Time + m.Data.TickTimeout >= time)
                             continue;
                     }
 
@@ -872,14 +872,14 @@ namespace talvolio
                         using SnmpSocket ss = new SnmpSocket(_snmpManager);
                         IPAddress i = IPAddress.Parse(k.ka.IpAddress);
                         Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
-                        VariableList vl = ss.Walk(m.Kxi.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
-                        m.Kxi.Fill(vl);
+                        VariableList vl = ss.Walk(m.Data.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
+                        m.Data.Fill(vl);
                         m.PutOut(true);
                         gotMib = true;
                     }
                     catch
                     {
-                        m.Kxi.Reset();
+                        m.Data.Reset();
                         m.PutOut(true);
                         gotMib = false;
                         // On a failed poll the data is reset and published. A wake-up packet is
@@ -906,7 +906,7 @@ namespace talvolio
         /// the first entry-list group plus prefix scalars, and entries 1 and 2 use the element
         /// columns at instances .1 and .2.
         /// </summary>
-        public static void FillKAI(drarezoAccountingInfo kai, VariableList x)
+        public static void FillAccounting(drarezoAccountingInfo kai, VariableList x)
         {
             // These defaults survive when the results column is absent, because
             // ReadBoolListFromSNMP then leaves the array untouched.
@@ -949,7 +949,7 @@ namespace talvolio
         }
 
         /// <summary>
-        /// Stores the access value on the given entry; FillKAI calls it with the value read just
+        /// Stores the access value on the given entry; FillAccounting calls it with the value read just
         /// before.
         /// </summary>
         private static void UpdateAccountingInfo(int intValue, drarezoAccountingEntry accountingEntry)

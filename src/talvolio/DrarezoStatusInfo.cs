@@ -2,7 +2,7 @@
  * Collects one printer's status snapshot over SNMP and holds the decoded values in public fields.
  * Read walks a fixed set of subtrees with SNMPv1, then sends one Get request for four single
  * values, and returns both results merged in one VariableList. Fill passes that list to
- * DrarezoPrinterInfo.FillKS, which sets the fields. Reset clears only the two status codes, and
+ * DrarezoPrinterInfo.FillStatus, which sets the fields. Reset clears only the two status codes, and
  * Default puts in a single supply entry named Black.
  */
 using System;
@@ -89,11 +89,11 @@ namespace talvolio
         }
 
         /// <summary>
-        /// Turning the list into field values is left to DrarezoPrinterInfo.FillKS.
+        /// Turning the list into field values is left to DrarezoPrinterInfo.FillStatus.
         /// </summary>
         public override void Fill(VariableList x)
         {
-            DrarezoPrinterInfo.FillKS(this, x);
+            DrarezoPrinterInfo.FillStatus(this, x);
         }
 
         public override VariableList Read(De.Lantavo.BroadcastSearch.LantavoDorrelorAgent agent, Manager manager,

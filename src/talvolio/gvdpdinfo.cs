@@ -151,7 +151,7 @@ namespace talvolio
 
     public class MakeAvailable<T> : Available<T> where T : new()
     {
-        public T Kxi { get; set; }
+        public T Data { get; set; }
         public Int64 Time { get; set; }
 
         public MakeAvailable(De.Lantavo.BroadcastSearch.LantavoDorrelorAgent ka) : base(ka)
@@ -186,7 +186,7 @@ namespace talvolio
                     AccessRule<MemoryMappedFileRights> rule = new AccessRule<MemoryMappedFileRights>(everyone, MemoryMappedFileRights.Read, AccessControlType.Allow);
                     mmfSecurity.AddAccessRule(rule);
 
-                    Kxi = new T();
+                    Data = new T();
                     mfl = System.IO.File.Open(Path.GetTempPath() + "\\" + _exportName, FileMode.OpenOrCreate);
                     _drarezoInfo = MemoryMappedFile.CreateFromFile(mfl, @"Global\" + _exportName, 1048576, MemoryMappedFileAccess.ReadWrite, mmfSecurity, HandleInheritability.None, false);
                     if (_drarezoInfo == null) Dispose();
@@ -237,7 +237,7 @@ namespace talvolio
             using (var drarezoViewStream = _drarezoInfo.CreateViewStream())
             {
                 BinaryFormatter bf = new BinaryFormatter();
-                bf.Serialize(drarezoViewStream, Kxi);
+                bf.Serialize(drarezoViewStream, Data);
             }
             Time = DateTime.UtcNow.Ticks;
             InfoMutex.ReleaseMutex();
@@ -345,7 +345,7 @@ namespace talvolio
             }
             
             }
-            if (DrarezoPrinterInfo.doSNMPWork(_agent, ref kxi))
+            if (DrarezoPrinterInfo.ReadOnce(_agent, ref kxi))
             {
                  return;
             }
@@ -394,7 +394,7 @@ namespace talvolio
 
         public override void Fill( Dart.Snmp.VariableList x )
         {
-            DrarezoPrinterInfo.FillKAI(this, x);
+            DrarezoPrinterInfo.FillAccounting(this, x);
         }
         public drarezoAccountingInfo()
         {
@@ -664,7 +664,7 @@ namespace talvolio
         }
         public override void Fill( Dart.Snmp.VariableList x )
         {
-            DrarezoPrinterInfo.FillKPUD(this, x);
+            DrarezoPrinterInfo.FillUiData(this, x);
         }
 
         public drarezoPdUiData()
@@ -719,7 +719,7 @@ namespace talvolio
             dorrelorAccounting.Default();
         }
 
-        public static void GetKPUD(De.Lantavo.BroadcastSearch.LantavoDorrelorAgent ka, ref drarezoPdUiData kpud)
+        public static void GetUiData(De.Lantavo.BroadcastSearch.LantavoDorrelorAgent ka, ref drarezoPdUiData kpud)
         {
             CheckAvailable<drarezoPdUiData> chk = new CheckAvailable<drarezoPdUiData>(ref ka);
             GetAvailable<drarezoPdUiData> gkpud = new GetAvailable<drarezoPdUiData>(ka);

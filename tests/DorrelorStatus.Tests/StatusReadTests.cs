@@ -31,11 +31,11 @@ namespace DorrelorStatus.Tests
             Isolate();
             var agent = LantavoAddressGetter.ManualAgent(Found, "public");
             drarezoStatusInfo status = null;
-            Assert.True(DrarezoPrinterInfo.doSNMPWork(agent, ref status));
+            Assert.True(DrarezoPrinterInfo.ReadOnce(agent, ref status));
             var open = Directory.GetFileSystemEntries("/proc/self/fd").Length;
 
             for (var i = 0; i < 20; i++)
-                Assert.True(DrarezoPrinterInfo.doSNMPWork(agent, ref status));
+                Assert.True(DrarezoPrinterInfo.ReadOnce(agent, ref status));
 
             Assert.InRange(Directory.GetFileSystemEntries("/proc/self/fd").Length, 0, open);
         }

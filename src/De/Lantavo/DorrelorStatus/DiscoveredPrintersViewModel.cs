@@ -311,7 +311,7 @@ namespace De.Lantavo.DorrelorStatus
             //Prevent more than one instance of reading the details of the DORRELOR printer
             lock (_lockObject)
             {
-                // Both info objects start as null and doSNMPWork fills them through ref.
+                // Both info objects start as null and ReadOnce fills them through ref.
                 drarezoStatusInfo dorrelorStatusInfo = null;
                 drarezoPendingJobInfo pendingJobInfo = null;
                 var printer = (DorrelorPrinter) e.Argument;
@@ -330,7 +330,7 @@ namespace De.Lantavo.DorrelorStatus
                     try
                     {
                         drarezoVersionInfo version = null;
-                        DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref version, Settings.Default.SNMPCommunity);
+                        DrarezoPrinterInfo.ReadOnce(printer.DorrelorAgent, ref version, Settings.Default.SNMPCommunity);
                         if (version.VersionInfos != null)
                             foreach (var item in version.VersionInfos)
                             {
@@ -369,8 +369,8 @@ namespace De.Lantavo.DorrelorStatus
                 // still gets the printer and clears its busy state.
                 try
                 {
-                    DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref dorrelorStatusInfo, Settings.Default.SNMPCommunity);
-                    DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref pendingJobInfo, Settings.Default.SNMPCommunity);
+                    DrarezoPrinterInfo.ReadOnce(printer.DorrelorAgent, ref dorrelorStatusInfo, Settings.Default.SNMPCommunity);
+                    DrarezoPrinterInfo.ReadOnce(printer.DorrelorAgent, ref pendingJobInfo, Settings.Default.SNMPCommunity);
 
                     // Runs on the worker thread while the lock is still held, so property-change
                     // notifications for this printer are raised from that thread.
@@ -458,7 +458,7 @@ namespace De.Lantavo.DorrelorStatus
                 try
                 {
                     drarezoVersionInfo version = null;
-                    DrarezoPrinterInfo.doSNMPWork(agent, ref version, Settings.Default.SNMPCommunity);
+                    DrarezoPrinterInfo.ReadOnce(agent, ref version, Settings.Default.SNMPCommunity);
 
                     // Image names drop the first four characters of the model; e.g. model "DORRELOR
                     // 7170K" gives "7170K.png" and "7170KD.png". A model shorter than four
@@ -1067,7 +1067,7 @@ namespace De.Lantavo.DorrelorStatus
                 foreach (LantavoDorrelorAgent agent in _dorrelorAgents)
                 {
                     drarezoVersionInfo version = null;
-                    DrarezoPrinterInfo.doSNMPWork(agent, ref version, Settings.Default.SNMPCommunity);
+                    DrarezoPrinterInfo.ReadOnce(agent, ref version, Settings.Default.SNMPCommunity);
 
                     bool isFiltered = false;
                     // With IPv4Only set, IPv6 agents are marked as filtered when the entry is

@@ -171,8 +171,8 @@ namespace De.Lantavo.DorrelorStatus
                     // The versions are read once per printer object.
                     if (printer.LastUpdated == null)
                         ReadVersions(printer, printer.DorrelorAgent, community);
-                    var answered = DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref statusInfo, community);
-                    DrarezoPrinterInfo.doSNMPWork(printer.DorrelorAgent, ref pendingJobInfo, community);
+                    var answered = DrarezoPrinterInfo.ReadOnce(printer.DorrelorAgent, ref statusInfo, community);
+                    DrarezoPrinterInfo.ReadOnce(printer.DorrelorAgent, ref pendingJobInfo, community);
                     return answered ? Tuple.Create(statusInfo, pendingJobInfo) : null;
                 }
             }).ContinueWith(t => _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
@@ -259,7 +259,7 @@ namespace De.Lantavo.DorrelorStatus
         private static void ReadVersions(DorrelorPrinter printer, LantavoDorrelorAgent agent, string community)
         {
             drarezoVersionInfo version = null;
-            if (!DrarezoPrinterInfo.doSNMPWork(agent, ref version, community) || version.VersionInfos == null)
+            if (!DrarezoPrinterInfo.ReadOnce(agent, ref version, community) || version.VersionInfos == null)
                 return;
             foreach (var item in version.VersionInfos)
             {
