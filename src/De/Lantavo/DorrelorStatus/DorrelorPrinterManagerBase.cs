@@ -287,12 +287,10 @@ namespace De.Lantavo.DorrelorStatus
         /// <summary>
         /// Called on the details worker thread with the status and pending-job results, and
         /// overwrites the printer's display fields. A field no case touches keeps its value from
-        /// the previous read. The constant b is only the value each error bit is compared against.
+        /// the previous read.
         /// </summary>
         protected virtual void PopulatePrinterDetails(DorrelorPrinter printer, drarezoStatusInfo dorrelorStatusInfo, drarezoPendingJobInfo pendingJobInfo)
         {
-            const bool b = true;
-
             // PrintNetUrl is rebuilt from the current address on every read. The MAC stored here
             // is what GetDorrelorPrinterDetail later uses for wake-on-LAN.
             printer.PrintNetUrl = StringHelpers.ToIpVersionDependentUrl(printer.IPAddress);
@@ -438,10 +436,8 @@ namespace De.Lantavo.DorrelorStatus
                     case 3:
                         printer.TotalRunValue = dorrelorStatusInfo.CounterInfos[0].Total + " " + StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[0].Unit);
                         printer.CounterAValue = dorrelorStatusInfo.CounterInfos[1].Total + " " + StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[1].Unit);
-                        // Inside the true branch, the inner assignment to CounterAType is
-                        // immediately overwritten by the outer assignment with the same value.
                         printer.CounterAType = dorrelorStatusInfo.NumberOfColorants <= 1
-                                                   ? printer.CounterAType = StringHelpers.TitleCase(dorrelorStatusInfo.MarkerColorantInfos[0].Value)
+                                                   ? StringHelpers.TitleCase(dorrelorStatusInfo.MarkerColorantInfos[0].Value)
                                                    : "Color";
                         printer.CounterBValue = dorrelorStatusInfo.CounterInfos[2].Total + " " + StringHelpers.TitleCase(dorrelorStatusInfo.CounterInfos[2].Unit);
                         printer.CounterBType = dorrelorStatusInfo.NumberOfColorants > 1
@@ -477,14 +473,14 @@ namespace De.Lantavo.DorrelorStatus
                 printer.DorrelorPendingJobs = new ObservableCollection<DorrelorPendingJob>();
                 foreach (gvdkipPendingJob item in pendingJobInfo.PendingJobInfos)
                 {
-                    var k = new DorrelorPendingJob();
-                    k.PendingTitle = item.dorrelorQueuePendingTitle;
-                    k.PendingUserName = item.dorrelorQueuePendingUserName;
-                    k.PendingState = item.dorrelorQueuePendingState;
-                    k.PendingStatus = item.dorrelorQueuePendingStatus;
-                    k.PendingMediaName = item.dorrelorQueuePendingMediaName;
-                    k.PendingLastSubmitted = DateTime.Parse(item.dorrelorQueuePendingLastSubmitted).ToString();
-                    printer.DorrelorPendingJobs.Add(k);
+                    var job = new DorrelorPendingJob();
+                    job.PendingTitle = item.dorrelorQueuePendingTitle;
+                    job.PendingUserName = item.dorrelorQueuePendingUserName;
+                    job.PendingState = item.dorrelorQueuePendingState;
+                    job.PendingStatus = item.dorrelorQueuePendingStatus;
+                    job.PendingMediaName = item.dorrelorQueuePendingMediaName;
+                    job.PendingLastSubmitted = DateTime.Parse(item.dorrelorQueuePendingLastSubmitted).ToString();
+                    printer.DorrelorPendingJobs.Add(job);
                 }
             }
             else
@@ -532,8 +528,7 @@ namespace De.Lantavo.DorrelorStatus
             if (dorrelorStatusInfo.hrPrinterDetectedErrorState != null)
                 for (var i = 0; i < 13; i++)
                 {
-                    var value = CheckDetectedErrorState(i, dorrelorStatusInfo.hrPrinterDetectedErrorState);
-                    if (value == b)
+                    if (CheckDetectedErrorState(i, dorrelorStatusInfo.hrPrinterDetectedErrorState))
                         switch (i)
                         {
                             case (int) ErrorStates.LowPaper:
@@ -544,7 +539,7 @@ namespace De.Lantavo.DorrelorStatus
                             case (int) ErrorStates.NoPaper:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.PaperEmpty + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Status2.png";
+                                printer.StatusIndicator = _imagepath + "Status2.png";
                                 break;
 
                             case (int) ErrorStates.LowToner:
@@ -554,19 +549,19 @@ namespace De.Lantavo.DorrelorStatus
                             case (int) ErrorStates.NoToner:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.TonerEmpty + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
 
                             case (int) ErrorStates.DoorOpen:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.DoorOpen + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
 
                             case (int) ErrorStates.Jammed:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.PaperJam + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
 
                             // When status is 1, shown as sleep mode, and marker info exists, toner
@@ -597,26 +592,26 @@ namespace De.Lantavo.DorrelorStatus
                                 else
                                 {
                                     printer.IsAlive = "False";
-                                    printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                    printer.StatusIndicator = _imagepath + "Error.png";
                                 }
                                 break;
 
                             case (int) ErrorStates.Other:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.ServiceNeeded + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
 
                             case (int) ErrorStates.TonerMissing:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.TonerMissing + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
 
                             case (int) ErrorStates.OutputFull:
                                 printer.IsAlive = "False";
                                 printer.StatusMessage = Resources.OutputTrayFull + " ";
-                                printer.StatusIndicator = "/DORRELOR Status;component/Images/Error.png";
+                                printer.StatusIndicator = _imagepath + "Error.png";
                                 break;
                         }
                 }
@@ -626,15 +621,15 @@ namespace De.Lantavo.DorrelorStatus
                 printer.StatusMessage = dorrelorStatusInfo.dorrelorQueueCurrentDisplayPrinterState + " ";
         }
 
-        private List<string[,]> DoRolls(drarezoStatusInfo ksi)
+        private List<string[,]> DoRolls(drarezoStatusInfo statusInfo)
         {
             // Produces one entry per input, in input order. Types 3 and 5 show width and length;
             // all other types show width only.
-            var ri = new List<string[,]>();
-            for (var i = 0; i < ksi.InputInfos.Count(); i++)
+            var rolls = new List<string[,]>();
+            for (var i = 0; i < statusInfo.InputInfos.Count(); i++)
             {
-                var roll = ksi.InputInfos[i].CurrentLevel;
-                var rollType = ksi.InputInfos[i].Type;
+                var level = statusInfo.InputInfos[i].CurrentLevel;
+                var rollType = statusInfo.InputInfos[i].Type;
                 if (rollType == 3 | rollType == 5)
                 {
                     if (LantavoConversion.CurrentSystem.IsImperial)
@@ -643,18 +638,18 @@ namespace De.Lantavo.DorrelorStatus
                         // and 60.0, so the text is 36.0" x 60.0", a carriage return, then the
                         // media name. The image is Media-2.png when the feed value is -2,
                         // Media100.png when the level is 1, and otherwise Media{level}.png.
-                        ri.Add(new[,]
+                        rolls.Add(new[,]
                         {
                             {
-                                ksi.InputInfos[i].MediaDimFeedDirChosen == -2
+                                statusInfo.InputInfos[i].MediaDimFeedDirChosen == -2
                                     ? Resources.Empty
-                                    : ((decimal) ksi.InputInfos[i].MediaDimXFeedDirChosen / 25400).ToString("N1") + "\" x " + ((decimal) ksi.InputInfos[i].MediaDimFeedDirChosen / 25400).ToString("N1") + @""""
-                                      + "\r" + StringHelpers.TitleCase(ksi.InputInfos[i].MediaName),
-                                ksi.InputInfos[i].MediaDimFeedDirChosen == -2
+                                    : ((decimal) statusInfo.InputInfos[i].MediaDimXFeedDirChosen / 25400).ToString("N1") + "\" x " + ((decimal) statusInfo.InputInfos[i].MediaDimFeedDirChosen / 25400).ToString("N1") + @""""
+                                      + "\r" + StringHelpers.TitleCase(statusInfo.InputInfos[i].MediaName),
+                                statusInfo.InputInfos[i].MediaDimFeedDirChosen == -2
                                     ? _imagepath + "Media-2.png"
-                                    : ksi.InputInfos[i].CurrentLevel == 1
+                                    : statusInfo.InputInfos[i].CurrentLevel == 1
                                           ? _imagepath + "Media100.png"
-                                          : _imagepath + "Media" + ksi.InputInfos[i].CurrentLevel + ".png"
+                                          : _imagepath + "Media" + statusInfo.InputInfos[i].CurrentLevel + ".png"
                             }
                         });
                     }
@@ -663,18 +658,18 @@ namespace De.Lantavo.DorrelorStatus
                         // Metric keeps the first three characters of each value's decimal text;
                         // e.g. 914000 and 610000 give "914mm x 610mm". The image rules match the
                         // imperial branch.
-                        ri.Add(new[,]
+                        rolls.Add(new[,]
                         {
                             {
-                                ksi.InputInfos[i].MediaDimFeedDirChosen == -2
+                                statusInfo.InputInfos[i].MediaDimFeedDirChosen == -2
                                     ? Resources.Empty
-                                    : ksi.InputInfos[i].MediaDimXFeedDirChosen.ToString().Substring(0, 3) + "mm x " + ksi.InputInfos[i].MediaDimFeedDirChosen.ToString().Substring(0, 3) + "mm"
-                                      + "\r" + StringHelpers.TitleCase(ksi.InputInfos[i].MediaName),
-                                ksi.InputInfos[i].MediaDimFeedDirChosen == -2
+                                    : statusInfo.InputInfos[i].MediaDimXFeedDirChosen.ToString().Substring(0, 3) + "mm x " + statusInfo.InputInfos[i].MediaDimFeedDirChosen.ToString().Substring(0, 3) + "mm"
+                                      + "\r" + StringHelpers.TitleCase(statusInfo.InputInfos[i].MediaName),
+                                statusInfo.InputInfos[i].MediaDimFeedDirChosen == -2
                                     ? _imagepath + "Media-2.png"
-                                    : ksi.InputInfos[i].CurrentLevel == 1
+                                    : statusInfo.InputInfos[i].CurrentLevel == 1
                                           ? _imagepath + "Media100.png"
-                                          : _imagepath + "Media" + ksi.InputInfos[i].CurrentLevel + ".png"
+                                          : _imagepath + "Media" + statusInfo.InputInfos[i].CurrentLevel + ".png"
                             }
                         });
                     }
@@ -689,11 +684,11 @@ namespace De.Lantavo.DorrelorStatus
                     // the N1 formatting.
                     if (LantavoConversion.CurrentSystem.IsImperial)
                     {
-                        ri.Add(new[,]
+                        rolls.Add(new[,]
                         {
                             {
-                                roll == -2 ? Resources.Empty : (ksi.InputInfos[i].MediaDimXFeedDirChosen / 25400) + @"""" + "\r" + StringHelpers.TitleCase(ksi.InputInfos[i].MediaName),
-                                _imagepath + "Media" + ksi.InputInfos[i].CurrentLevel + ".png"
+                                level == -2 ? Resources.Empty : (statusInfo.InputInfos[i].MediaDimXFeedDirChosen / 25400) + @"""" + "\r" + StringHelpers.TitleCase(statusInfo.InputInfos[i].MediaName),
+                                _imagepath + "Media" + statusInfo.InputInfos[i].CurrentLevel + ".png"
                             }
                         });
                     }
@@ -701,17 +696,17 @@ namespace De.Lantavo.DorrelorStatus
                     {
                         // Width only, using the same first-three-characters rule, e.g. 914000
                         // gives "914mm".
-                        ri.Add(new[,]
+                        rolls.Add(new[,]
                         {
                             {
-                                roll == -2 ? Resources.Empty : ksi.InputInfos[i].MediaDimXFeedDirChosen.ToString().Substring(0, 3) + "mm" + "\r" + StringHelpers.TitleCase(ksi.InputInfos[i].MediaName),
-                                _imagepath + "Media" + ksi.InputInfos[i].CurrentLevel + ".png"
+                                level == -2 ? Resources.Empty : statusInfo.InputInfos[i].MediaDimXFeedDirChosen.ToString().Substring(0, 3) + "mm" + "\r" + StringHelpers.TitleCase(statusInfo.InputInfos[i].MediaName),
+                                _imagepath + "Media" + statusInfo.InputInfos[i].CurrentLevel + ".png"
                             }
                         });
                     }
                 }
             }
-            return ri;
+            return rolls;
         }
 
         private bool CheckDetectedErrorState(int error, byte[] errorState)
