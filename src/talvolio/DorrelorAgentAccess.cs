@@ -20,7 +20,7 @@ namespace talvolio
         /// </summary>
         static List<DorrelorAgentAccess> _list = new List<DorrelorAgentAccess>();
 
-        public De.Lantavo.BroadcastSearch.LantavoDorrelorAgent ka;
+        public De.Lantavo.BroadcastSearch.LantavoDorrelorAgent agent;
         /// <summary>
         /// Counts start signals; it exists only while the constructor runs and is set to null
         /// afterwards.
@@ -65,7 +65,7 @@ namespace talvolio
                 }
             }
 
-            ka = vka;
+            agent = vka;
             // The initial count is 0 and the maximum 3, allowing one release for each of the three
             // threads.
             startSemaphore = new Semaphore(0, 3);
@@ -123,13 +123,13 @@ namespace talvolio
                 {
                     // An IP match wins; otherwise the unique ids are compared element by element
                     // with SequenceEqual, when both agents have one.
-                    if (agent.IpAddress != null && kia.ka.IpAddress == agent.IpAddress)
+                    if (agent.IpAddress != null && kia.agent.IpAddress == agent.IpAddress)
                     {
                         return kia;
                     }
 
                     var uniqueId = agent.GetUniqueId();
-                    if (uniqueId != null && kia.ka.GetUniqueId() != null && kia.ka.GetUniqueId().SequenceEqual(uniqueId))
+                    if (uniqueId != null && kia.agent.GetUniqueId() != null && kia.agent.GetUniqueId().SequenceEqual(uniqueId))
                     {
                         return kia;
                     }

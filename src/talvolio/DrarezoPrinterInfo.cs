@@ -815,15 +815,15 @@ namespace talvolio
         public static void DoSnmpWork<T>(Object arg) where T:SnmpRead, new()
         {
             DorrelorAgentAccess k = (DorrelorAgentAccess)arg;
-            MakeAvailable<T> m = new MakeAvailable<T>(k.ka);
+            MakeAvailable<T> m = new MakeAvailable<T>(k.agent);
             Int64 time = DateTime.UtcNow.Ticks;
             bool gotMib = false;
             try
             {
                 // The socket is closed when this block ends, whether the walk succeeds or throws.
                 using SnmpSocket ss = new SnmpSocket(_snmpManager);
-                IPAddress i = IPAddress.Parse(k.ka.IpAddress);
-                Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
+                IPAddress i = IPAddress.Parse(k.agent.IpAddress);
+                Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.agent.IpAddress, i.AddressFamily, 161);
                 // The initial walk; rootOid selects which subtree the reader type T wants.
                 VariableList vl = ss.Walk(m.Data.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
                 
@@ -836,7 +836,7 @@ namespace talvolio
                 // When the first walk fails, data kept from a previous access is looked up and
                 // published instead, and the info mutex is released here.
                 T t = default(T);
-                PreviousAccess<T>.Find(ref k.ka, ref t);
+                PreviousAccess<T>.Find(ref k.agent, ref t);
                 m.Data = t;
                 m.PutOut(false);
                 m.InfoMutex.ReleaseMutex();
@@ -870,8 +870,8 @@ namespace talvolio
                     try
                     {
                         using SnmpSocket ss = new SnmpSocket(_snmpManager);
-                        IPAddress i = IPAddress.Parse(k.ka.IpAddress);
-                        Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.ka.IpAddress, i.AddressFamily, 161);
+                        IPAddress i = IPAddress.Parse(k.agent.IpAddress);
+                        Dart.Snmp.IPEndPoint ep = new Dart.Snmp.IPEndPoint(k.agent.IpAddress, i.AddressFamily, 161);
                         VariableList vl = ss.Walk(m.Data.rootOid, SnmpVersion.Two, "public", null, ep, 3, 100);
                         m.Data.Fill(vl);
                         m.PutOut(true);
@@ -885,7 +885,7 @@ namespace talvolio
                         // On a failed poll the data is reset and published. A wake-up packet is
                         // then sent to the device's MAC address, and the thread pauses for 60 s
                         // before the next pass.
-                        LantavoDorrelorAgent.SendWakeupPacket(k.ka.GetMacAddress());
+                        LantavoDorrelorAgent.SendWakeupPacket(k.agent.GetMacAddress());
                         Thread.Sleep(60 * 1000);
                     }
 
